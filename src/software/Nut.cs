@@ -157,7 +157,7 @@ public class Nut : MonoBehaviour
     // Update is called once per frame
     private void Update()
     {
-        if (_world == null || _world.State != WorldState.Running) return;
+        if (_world == null || _world.State != WorldState.Playing) return;
 
         if (_data.state == NutState.Dynamic)
         {
@@ -280,7 +280,7 @@ public class Nut : MonoBehaviour
                 }
 
                 _data.bounces += 1;
-                if (_settings.Sound != SoundMode.Mute && bounceClip != null)
+                if (_settings.Sound != SoundLevel.None && bounceClip != null)
                 {
                     if (_data.bounces < _maxBounces)
                     {
@@ -313,7 +313,7 @@ public class Nut : MonoBehaviour
                 nutParticles.transform.up = Vector3.up;
             }
 
-            if (_settings.Sound != SoundMode.Mute && endClip != null)
+            if (_settings.Sound != SoundLevel.None && endClip != null)
             {
                 _source.PlayOneShot(endClip, 0.85f);
             }

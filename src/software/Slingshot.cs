@@ -68,7 +68,7 @@ public class Slingshot : MonoBehaviour
         _world = world;
         _mode = world.CurrentMode;
 
-        if (_world.type == WorldType.Game)
+        if (_world.type == WorldType.Regular)
         {
             _data = SaveData.Instance.slingshot;
         }
@@ -416,7 +416,7 @@ public class Slingshot : MonoBehaviour
     // Update is called once per frame
     private void Update()
     {
-        if (_world == null || _world.State != WorldState.Running || _world.type == WorldType.Menu) return;
+        if (_world == null || _world.State != WorldState.Playing || _world.type == WorldType.Menu) return;
 
         if (_data.state == SlingshotState.Idle)
         {

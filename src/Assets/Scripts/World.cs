@@ -195,7 +195,7 @@ public class World : MonoBehaviour {
 
     if (price.coins > 0) {
       if (price.coins > _data.money) {
-        if (_settings.Sound != SoundMode.None) {
+        if (_settings.Sound != SoundLevel.None) {
           _source.PlayOneShot(declineSound, 0.5f);
         }
         return PurchaseResult.Coins;
@@ -205,7 +205,7 @@ public class World : MonoBehaviour {
     }
     else if (price.lifes > 0) {
       if (price.lifes >= _data.lives) {
-        if (_settings.Sound != SoundMode.None) {
+        if (_settings.Sound != SoundLevel.None) {
           _source.PlayOneShot(declineSound, 0.5f);
         }
         return PurchaseResult.Lives;
@@ -252,7 +252,7 @@ public class World : MonoBehaviour {
     if (lives) {
       gameUI.shop.SetLives(_data.lives, true);
     }
-    if (_settings.Sound != SoundMode.None) {
+    if (_settings.Sound != SoundLevel.None) {
       _source.PlayOneShot(upgradeSound[Random.Range(0, upgradeSound.Length)], 0.5f);
     }
     return PurchaseResult.Success;
@@ -263,7 +263,7 @@ public class World : MonoBehaviour {
       return false;
     }
     if (_data.shopReroll > _data.money) {
-      if (_settings.Sound != SoundMode.None) {
+      if (_settings.Sound != SoundLevel.None) {
         _source.PlayOneShot(declineSound, 0.5f);
       }
       return false;
@@ -367,7 +367,7 @@ public class World : MonoBehaviour {
         SteamManager.SetStatusInGame(_theme.name, _mode.label);
       }
 
-      if (_settings.Sound != SoundMode.None) {
+      if (_settings.Sound != SoundLevel.None) {
         _source.PlayOneShot(startSound, 0.5f);
       }
 
@@ -423,7 +423,7 @@ public class World : MonoBehaviour {
     else {
       SteamManager.SetStatusInGame(_theme.name, _mode.label);
     }
-    if (_settings.Sound != SoundMode.None) {
+    if (_settings.Sound != SoundLevel.None) {
       _source.PlayOneShot(startSound, 0.5f);
     }
 
@@ -614,7 +614,7 @@ public class World : MonoBehaviour {
       return;
     }
 
-    if (_settings.Sound != SoundMode.None) {
+    if (_settings.Sound != SoundLevel.None) {
       _source.PlayOneShot(moneySound, volume);
     }
     _data.money += money;
@@ -626,7 +626,7 @@ public class World : MonoBehaviour {
       return;
     }
 
-    if (_settings.Sound != SoundMode.None) {
+    if (_settings.Sound != SoundLevel.None) {
       if (change < 0) {
         _source.PlayOneShot(lifeSounds[0], 0.5f);
       }
@@ -683,7 +683,7 @@ public class World : MonoBehaviour {
       int ranking = _stats.AddGame(_mode.name, high_score, _data.nuts, _data.hits, _data.bounces, (int)_data.time);
 
       Platform.ReportGame(
-        _data.nuts, _data.parachuters, _theme.type != ThemeType.Basic,
+        _data.nuts, _data.parachuters, _theme.type != ThemeType.Park,
         high_score, _mode.leaderboardNames[(int)account.Type], _settings.ShareScores);
 
       if (_settings.ShareScores && account.Authenticated) {
@@ -720,7 +720,7 @@ public class World : MonoBehaviour {
   }
 
   public int KillAll(float volume) {
-    if (_settings.Sound != SoundMode.None) {
+    if (_settings.Sound != SoundLevel.None) {
       _source.PlayOneShot(killSound, volume);
     }
 
@@ -732,7 +732,7 @@ public class World : MonoBehaviour {
   }
 
   public void StopTime(int seconds, float volume, TimeStopType type) {
-    if (_data.timeStopRemaining <= 0.0f && _settings.Sound != SoundMode.None) {
+    if (_data.timeStopRemaining <= 0.0f && _settings.Sound != SoundLevel.None) {
       _source.PlayOneShot(timeStopSound, volume);
     }
 
@@ -756,7 +756,7 @@ public class World : MonoBehaviour {
     if (type == WorldType.Tutorial) {
       weather = false;
     }
-    if (weather && Platform.IsMobilePlatform() && _settings.RenderQuality == RenderQualityType.Low) {
+    if (weather && Platform.IsMobilePlatform() && _settings.RenderQuality == QualityLevel.Low) {
       weather = false;
     }
 
@@ -864,7 +864,7 @@ public class World : MonoBehaviour {
     }
 
     bool bloom = _theme.bloom;
-    if (Platform.IsMobilePlatform() && _settings.RenderQuality == RenderQualityType.Low) {
+    if (Platform.IsMobilePlatform() && _settings.RenderQuality == QualityLevel.Low) {
       bloom = false;
     }
     _bloom.active = bloom;
@@ -913,7 +913,7 @@ public class World : MonoBehaviour {
 
     // Determine some settings that may reduce performance.
     _pulseUI = true;
-    if (Platform.IsMobilePlatform() && _settings.RenderQuality == RenderQualityType.Low && type != WorldType.Tutorial) {
+    if (Platform.IsMobilePlatform() && _settings.RenderQuality == QualityLevel.Low && type != WorldType.Tutorial) {
       _pulseUI = false;
     }
   }

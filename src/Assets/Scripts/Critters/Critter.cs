@@ -385,7 +385,7 @@ public class Critter : MonoBehaviour
         scoreEffect.gameObject.SetActive(true);
     }
 
-    public bool Kill(Vector3 origin, int bonus, bool play_sound, bool update_score, bool set_position)
+    public bool Kill(Vector3 origin, int bonus, bool play_sound = false, bool update_score = true, bool set_position = false)
     {
         if (_data.state == CritterState.Dying)
         {
@@ -410,7 +410,7 @@ public class Critter : MonoBehaviour
 
         if (deathParticles != null)
         {
-            if (!Platform.IsMobilePlatform() || _settings.RenderQuality != RenderQuality.Minimal)
+            if (!Platform.IsMobilePlatform() || _settings.RenderQuality != QualityLevel.Low)
             {
                 if (set_position)
                 {
@@ -741,7 +741,7 @@ public class Critter : MonoBehaviour
 
     private void Update()
     {
-        if (_world == null || _world.State != global::State.Running)
+        if (_world == null || _world.State != WorldState.Playing)
         {
             if (_animator != null)
             {

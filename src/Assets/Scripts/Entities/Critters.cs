@@ -58,7 +58,7 @@ public class Critters : MonoBehaviour
     {
         _world = world;
         
-        if (_world.type == WorldType.Level)
+        if (_world.type == WorldType.Regular)
             _data = SaveData.Instance.critters;
         else if (_data == null)
             _data = new CrittersData();
@@ -477,7 +477,7 @@ public class Critters : MonoBehaviour
 
     private void Update()
     {
-        if (_world == null || _world.State != WorldState.Running)
+        if (_world == null || _world.State != WorldState.Playing)
             return;
         
         if (_world.type == WorldType.Tutorial)

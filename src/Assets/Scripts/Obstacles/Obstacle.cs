@@ -108,7 +108,7 @@ public class Obstacle : MonoBehaviour
 
   private void Update()
   {
-    if (_world == null || _world.State != World.WorldState.Main)
+    if (_world == null || _world.State != WorldState.Playing)
       return;
 
     if (!_world.TimeStopped) {

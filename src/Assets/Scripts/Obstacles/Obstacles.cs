@@ -125,7 +125,7 @@ public class Obstacles : MonoBehaviour
     _counts = new int[2, _countResolution];
     _sandwich = new int[_countResolution];
 
-    if (_world.type == WorldType.Main)
+    if (_world.type == WorldType.Regular)
       _data = SaveData.Instance.obstacles;
     else if (_data == null)
       _data = new();
@@ -312,7 +312,7 @@ public class Obstacles : MonoBehaviour
 
   private void Update()
   {
-    if (_world == null || _world.State != World.WorldState.Main)
+    if (_world == null || _world.State != WorldState.Playing)
       return;
     if (_world.TimeStopped)
       return;

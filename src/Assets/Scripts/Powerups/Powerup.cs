@@ -95,7 +95,7 @@ public class Powerup : MonoBehaviour
       _data.timeRemaining = timeout;
       _data.position = parachute.transform.position;
 
-      if (type == PowerupType.Extralife)
+      if (type == PowerupType.Life)
         _world.UpdateLives(1 + _data.bonus, false);
       else if (type == PowerupType.Death){
         int kills = _world.KillAll(0.5f);
@@ -109,7 +109,7 @@ public class Powerup : MonoBehaviour
       _collider.enabled = false;
       _renderer.enabled = false;
 
-      if (!Platform.IsMobilePlatform() || _settings.RenderQuality != Settings.Quality.Low)
+      if (!Platform.IsMobilePlatform() || _settings.RenderQuality != QualityLevel.Low)
         activated.Play();
 
       if (_world.type == WorldType.Tutorial)
@@ -119,7 +119,7 @@ public class Powerup : MonoBehaviour
 
   private void Update()
   {
-    if (_world == null || _world.State != World.WorldState.Main)
+    if (_world == null || _world.State != WorldState.Playing)
       return;
 
     if (_data.position.y < minHeight) {

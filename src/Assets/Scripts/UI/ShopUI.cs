@@ -95,7 +95,7 @@ public class ShopUI : MonoBehaviour
 		PurchaseResult result = _world.PurchaseUpgrade(index);
 		switch (result)
 		{
-			case PurchaseResult.Normal:
+			case PurchaseResult.Success:
 				SetEmpty(index);
                 break;
 
@@ -170,7 +170,7 @@ public class ShopUI : MonoBehaviour
 		this._type = type;
 		switch (_type)
 		{
-			case ShopType.Welcome:
+			case ShopType.Starter:
 				title.text = "Choose One!";
 				statsFrame.gameObject.SetActive(false);
 				cardsFrame.gameObject.SetActive(true);

@@ -26,7 +26,7 @@ public class Powerups : MonoBehaviour
     {
         _world = world;
         _mode = world.CurrentMode;
-        if (world.type == WorldType.Normal)
+        if (world.type == WorldType.Regular)
         {
             _data = SaveData.Instance.powerups;
         }
@@ -163,7 +163,7 @@ public class Powerups : MonoBehaviour
             return;
         }
         // ----------------------------------------
-        if (powerup.type == PowerupType.Missile && _world.HasUpgrade(UpgradeType.Pacemaker))
+        if (powerup.type == PowerupType.Life && _world.HasUpgrade(UpgradeType.Pacemaker))
         {
             powerup.SetBonus(Random.value <= 0.5 ? 1 : 0);
         }
@@ -212,7 +212,7 @@ public class Powerups : MonoBehaviour
 
     private void Update()
     {
-        if (_world == null || _world.State != WorldState.Running || _world.type == WorldType.Tutorial)
+        if (_world == null || _world.State != WorldState.Playing || _world.type == WorldType.Tutorial)
         {
             return;
         }

@@ -73,7 +73,7 @@ public class Grass : MonoBehaviour
 
         _mesh = mesh[(int)_settings.RenderQuality];
 
-        if (level == QualityLevel.Performance)
+        if (level == QualityLevel.Low)
         {
             _renderParams.material = materialLow;
         }

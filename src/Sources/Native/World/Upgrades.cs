@@ -126,7 +126,7 @@ public class Upgrades
     {
         _world = world;
 
-        if (_world.type == WorldType.Level)
+        if (_world.type == WorldType.Regular)
         {
             _data = SaveData.Instance.upgrades;
         }
@@ -388,7 +388,7 @@ public class Upgrades
 
             float discount = 1f;
 
-            if (_data.hasUpgrade[(int)UpgradeType.WeirdHandshake] > 0)
+            if (_data.hasUpgrade[(int)UpgradeType.CreditCard] > 0)
             {
                 discount = 0.8f;
             }
@@ -409,7 +409,7 @@ public class Upgrades
                 _data.shopPrices[i].lifes = upgrade.price.lifes;
                 _data.shopPrices[i].allowLife = true;
 
-                if (_data.hasUpgrade[(int)UpgradeType.SecondaryInsurance] > 0)
+                if (_data.hasUpgrade[(int)UpgradeType.SafetyPin] > 0)
                 {
                     _data.shopPrices[i].coins = 0;
                 }

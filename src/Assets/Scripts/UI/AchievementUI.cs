@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class AchievementUI : MonoBehaviour
+{
+    public void UpdateAchievements() { }
+}

@@ -1,0 +1,5 @@
+public partial class ScoreUI
+{
+    public void FillScoresGlobal(string mode, GlobalScorePosition position, int page) { }
+    public void ScoreboardLoadFail() { }
+}

@@ -1,0 +1,4 @@
+public partial class ScoreUI
+{
+    void SetHighScores(HighScore[] scores, int highlight, int page, bool local) { }
+}
