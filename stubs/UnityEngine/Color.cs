@@ -90,6 +90,7 @@ namespace UnityEngine
 
         public Color Evaluate(float time)
         {
+            if (float.IsNaN(time)) time = 0f;
             Color c = Color.white;
             if (colorKeys != null && colorKeys.Length > 0)
             {

@@ -55,7 +55,7 @@ namespace UnityEngine
         public GameObject gameObject => _gameObject;
         public Transform transform => _gameObject.transform;
         public override string name { get => _gameObject.name; set => _gameObject.name = value; }
-        public string tag => _gameObject.tag;
+        public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => _gameObject.GetComponent(type);
@@ -94,6 +94,11 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { _seconds = seconds; }
     }
 
+    public class AsyncOperation : YieldInstruction
+    {
+        public bool isDone { get; protected internal set; }
+    }
+
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour _owner;
@@ -127,12 +132,22 @@ namespace UnityEngine
                         _waitUntil = 0;
                         _stack.Push(WaitFor(other));
                         return true;
+                    case AsyncOperation operation:
+                        _stack.Push(WaitFor(operation));
+                        return true;
                     default:
                         return true;
                 }
             }
             _done = true;
             return false;
+        }
+
+        static IEnumerator WaitFor(AsyncOperation operation)
+        {
+            while (!operation.isDone) {
+                yield return null;
+            }
         }
 
         static IEnumerator WaitFor(Coroutine other)

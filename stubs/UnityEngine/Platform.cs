@@ -323,9 +323,3 @@ namespace UnityEngine.Analytics
         }
     }
 }
-
-namespace UnityEngine.Networking
-{
-    // src imports this namespace but uses none of its types.
-    internal static class NamespaceMarker { }
-}
