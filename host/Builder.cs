@@ -27,6 +27,11 @@ public class Builder
 
     public void Share(Object obj) => _shared[obj.GetType()] = obj;
 
+    // Reference fields that the scene leaves empty.
+    readonly Dictionary<object, string[]> _leave = new Dictionary<object, string[]>();
+
+    public void Leave(object target, params string[] fields) => _leave[target] = fields;
+
     public static GameObject Node(string name, Transform parent = null)
     {
         var go = new GameObject(name, typeof(RectTransform));
@@ -36,14 +41,22 @@ public class Builder
         return go;
     }
 
+    // Components made so far; Finish fills the reference fields that the scene left empty.
+    readonly List<Component> _made = new List<Component>();
+
     public T Make<T>(string name, Transform parent = null) where T : Component => (T)Make(typeof(T), name, parent);
 
     public Component Make(Type type, string name, Transform parent)
     {
         var go = Node(name, parent);
-        var component = Add(go, type);
-        Fill(component);
-        return component;
+        return typeof(Transform).IsAssignableFrom(type) ? go.transform : Add(go, type);
+    }
+
+    public void Finish()
+    {
+        for (int i = 0; i < _made.Count; i++) {
+            Fill(_made[i]);
+        }
     }
 
     // Adds a component with its companions, and fills its reference fields.
@@ -57,11 +70,14 @@ public class Builder
         if (typeof(MonoBehaviour).IsAssignableFrom(type) && go.GetComponent<AudioSource>() == null) {
             go.AddComponent<AudioSource>();
         }
-        return go.AddComponent(type);
+        var component = go.AddComponent(type);
+        _made.Add(component);
+        return component;
     }
 
-    public void Fill(object target, params string[] skip)
+    public void Fill(object target)
     {
+        var skip = _leave.TryGetValue(target, out var fields) ? fields : new string[0];
         foreach (var field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public)) {
             if (field.IsInitOnly || skip.Contains(field.Name) || field.DeclaringType.Namespace?.StartsWith("UnityEngine") == true || field.DeclaringType.Namespace == "TMPro") {
                 continue;

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
@@ -22,8 +23,12 @@ public static class Program
         Start(data);
         string line;
         while (!Application.QuitRequested && (line = Console.ReadLine()) != null) {
-            var output = Run(line);
-            if (output.Length > 0) Console.Write(output);
+            try {
+                Console.Write(Run(line));
+            }
+            catch (Exception e) {
+                Debug.LogException(e);
+            }
         }
         return 0;
     }
@@ -66,9 +71,15 @@ public static class Program
             case "nav":
                 var direction = Arg(words, 1) switch { "up" => Vector2.up, "down" => Vector2.down, "left" => Vector2.left, "right" => Vector2.right, _ => Vector2.zero };
                 if (direction == Vector2.zero) return "nav takes up, down, left or right\n";
+                // The World's handler, then the UI input module's move event to the selection.
                 World.OnNavigateAction(new InputAction.CallbackContext(InputActionPhase.Performed, direction));
+                var move = new AxisEventData(EventSystem.current) { moveVector = direction, moveDir = Direction(direction) };
+                ExecuteEvents.Execute(EventSystem.current.currentSelectedGameObject, move, ExecuteEvents.moveHandler);
                 break;
-            case "submit": World.OnSubmitAction(context); break;
+            case "submit":
+                World.OnSubmitAction(context);
+                ExecuteEvents.Execute(EventSystem.current.currentSelectedGameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
+                break;
             case "back": World.OnBackAction(context); break;
             case "pageleft": World.OnPageLeftAction(context); break;
             case "pageright": World.OnPageRightAction(context); break;
@@ -83,6 +94,7 @@ public static class Program
             case "wait":
                 Frames(Seconds(words));
                 return "";
+            case "dump": return DebugTree.Dump();
             case "show":
                 return Show();
             case "quit":
@@ -94,6 +106,8 @@ public static class Program
         Frames(3);
         return result;
     }
+
+    static MoveDirection Direction(Vector2 v) => v.x < 0 ? MoveDirection.Left : v.x > 0 ? MoveDirection.Right : v.y > 0 ? MoveDirection.Up : MoveDirection.Down;
 
     static string Arg(string[] words, int index) => index < words.Length ? words[index] : "";
 
@@ -167,4 +181,11 @@ public static class Program
     }
 
     static string Position(Transform transform) => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.0}, {1:0.0})", transform.position.x, transform.position.y);
+}
+static class DebugTree {
+    public static string Dump() {
+        var sb = new System.Text.StringBuilder();
+        foreach (var go in Engine.SceneObjects()) if (go.name.Contains("Row") || go.name.Contains("row")) sb.AppendLine(go.name + " active=" + go.activeInHierarchy + " parent=" + (go.transform.parent == null ? "-" : go.transform.parent.gameObject.name) + " comps=" + string.Join(",", go.GetComponents<Component>().Select(c => c.GetType().Name)));
+        return sb.ToString();
+    }
 }

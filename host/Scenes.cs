@@ -184,9 +184,9 @@ public static class Scenes
         menu.modals = modals;
         menu.modalSelections = selections;
 
-        b.Fill(menu);
         Park(b, world);
-        b.Fill(world, "gameUI", "tutorial");
+        b.Leave(world, "gameUI", "tutorial");
+        b.Finish();
     }
 
     // The park: its scenery, the critters, the slingshot and its nuts, the obstacles and the powerups.
@@ -287,7 +287,6 @@ public static class Scenes
     {
         var component = (T)b.Add(Engine.CreateAsset(name, typeof(RectTransform)), typeof(T));
         setup(component);
-        b.Fill(component);
         return component;
     }
 
@@ -353,11 +352,12 @@ public static class Scenes
         var page = (ProgressUI)b.Add(Builder.Node("Progress", parent), typeof(ProgressUI));
         page.tabs = Tabs(b, page.transform, page.ButtonAchievements, page.ButtonStats, page.ButtonLeaderboard);
         page.scores = Scores(b, page.transform);
+        page.achievements = b.Make<AchievementUI>("Achievements", page.transform);
+        page.achievements.rowPrefab = Prefab<AchievementRowUI>(b, "Achievement", row => row.rectTransform = (RectTransform)row.transform).gameObject;
         page.stats = b.Make<StatsUI>("Stats", page.transform);
         page.stats.statsText = Many<TextMeshProUGUI>(b, page.stats.transform, "Stats", 2);
         page.mode = b.Make<TMP_Dropdown>("mode", page.transform);
         page.mode.onValueChanged.AddListener(value => page.MenuMode());
-        b.Fill(page);
         return page;
     }
 
@@ -368,13 +368,10 @@ public static class Scenes
         scores.scrollFrame = new[] { Builder.Node("Scroll", scores.transform), Builder.Node("ScrollVertical", scores.transform) };
         scores.scrollUp = new[] { Button(b, scores.scrollFrame[0].transform, scores.ButtonScrollGlobalUp), Button(b, scores.scrollFrame[1].transform, scores.ButtonScrollGlobalUp) };
         scores.scrollDown = new[] { Button(b, scores.scrollFrame[0].transform, scores.ButtonScrollGlobalDown), Button(b, scores.scrollFrame[1].transform, scores.ButtonScrollGlobalDown) };
-        var row = Engine.CreateAsset("Row", typeof(RectTransform));
-        var rowUI = (ScoreRowUI)b.Add(row, typeof(ScoreRowUI));
-        rowUI.rectTransform = (RectTransform)row.transform;
-        b.Fill(rowUI);
-        scores.rowPrefab = row;
-        b.Fill(scores);
+        scores.rowPrefab = Prefab<ScoreRowUI>(b, "Row", row => row.rectTransform = (RectTransform)row.transform).gameObject;
+        scores.loadingSpinner = Builder.Node("loadingSpinner", scores.transform);
         scores.loadingSpinner.SetActive(false);
+        scores.loadingFailed = Text(scores.transform, "loadingFailed", "The leaderboard couldn't be loaded").gameObject;
         scores.loadingFailed.SetActive(false);
         return scores;
     }
@@ -382,7 +379,14 @@ public static class Scenes
     static SettingsUI Settings(Builder b, Transform parent, World world, MainMenuUI menu)
     {
         var page = (SettingsUI)b.Add(Builder.Node("Settings", parent), typeof(SettingsUI));
-        b.Fill(page);
+        page.theme = b.Make<TMP_Dropdown>("theme", page.transform);
+        page.quality = b.Make<TMP_Dropdown>("quality", page.transform);
+        page.sound = b.Make<TMP_Dropdown>("sound", page.transform);
+        page.weather = b.Make<Toggle>("weather", page.transform);
+        page.fullscreen = b.Make<Toggle>("fullscreen", page.transform);
+        page.soundMusic = b.Make<Toggle>("soundMusic", page.transform);
+        page.shareScores = b.Make<Toggle>("shareScores", page.transform);
+        page.nameEdit = b.Make<TMP_InputField>("nameEdit", page.transform);
         page.quality.options = Options("Low", "Medium", "High");
         page.sound.options = Options("None", "Minimal", "Full");
         page.theme.onValueChanged.AddListener(value => page.MenuTheme());
@@ -415,7 +419,6 @@ public static class Scenes
         page.nuts = Data.nuts;
         page.critters = Data.critters;
         page.powerups = Data.powerups;
-        b.Fill(page);
         return page;
     }
 
@@ -425,7 +428,6 @@ public static class Scenes
         card.borders = Many<Image>(b, card.transform, "Border", 2);
         card.hearts = Many<Image>(b, card.transform, "Heart", 3);
         card.detailScales = new[] { Vector3.one, Vector3.one, Vector3.one };
-        b.Fill(card);
         return card;
     }
 
@@ -438,7 +440,6 @@ public static class Scenes
         var testers = Builder.Node("Testers", page.transform);
         Text(testers.transform, "Text", "Thanks to everyone who played the test builds");
         page.pages = new[] { team, testers };
-        b.Fill(page);
         return page;
     }
 
@@ -461,7 +462,6 @@ public static class Scenes
         page.score = Text(page.resume.transform, "Score", "");
         page.lives = Text(page.resume.transform, "Lives", "");
         page.coins = Text(page.resume.transform, "Coins", "");
-        b.Fill(page);
         return page;
     }
 }
