@@ -16,6 +16,7 @@ public class Builder
     // Components the scripts' Awake looks up beside themselves.
     static readonly Dictionary<Type, Type[]> _Companions = new Dictionary<Type, Type[]> {
         { typeof(ButtonUI), new[] { typeof(Button), typeof(Image) } },
+        { typeof(CardUI), new[] { typeof(Button), typeof(Image) } },
         { typeof(Critter), new[] { typeof(BoxCollider), typeof(Rigidbody), typeof(Animator) } },
         { typeof(Powerup), new[] { typeof(SphereCollider), typeof(Rigidbody), typeof(MeshFilter), typeof(MeshRenderer) } },
         { typeof(Guide), new[] { typeof(LineRenderer) } },

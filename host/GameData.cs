@@ -19,6 +19,7 @@ public class GameData
     public NutopediaEntry[] critters;
     public NutopediaEntry[] powerups;
     public string[] shareDescriptions;
+    public HintInfo[] hints;
 
     public static GameData Load()
     {

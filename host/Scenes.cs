@@ -20,6 +20,12 @@ public static class Scenes
                 case "MainMenu":
                     MainMenu();
                     return true;
+                case "Game":
+                    Game(WorldType.Regular);
+                    return true;
+                case "Tutorial":
+                    Game(WorldType.Tutorial);
+                    return true;
                 default:
                     return false;
             }
@@ -37,9 +43,9 @@ public static class Scenes
         return button;
     }
 
-    static void Wire(Component button, UnityAction action, string label = null)
+    static void Wire(Component button, UnityAction action, string label = null, string name = null)
     {
-        button.gameObject.name = action.Method.Name;
+        button.gameObject.name = name ?? action.Method.Name;
         var target = button.GetComponent<Button>() ?? button.gameObject.AddComponent<Button>();
         target.onClick.AddListener(action);
         if (label != null) {
@@ -346,6 +352,101 @@ public static class Scenes
         powerup.parachuteRotationSpeed = 10;
         powerup.parachuteAngle = new Vector2(-15, 15);
     });
+
+    static void Game(WorldType type)
+    {
+        var b = new Builder();
+        var world = World(b, type);
+        Park(b, world);
+        world.music = b.Make<Music>("Music");
+        var canvas = Builder.Node("Canvas");
+        canvas.AddComponent<Canvas>();
+        var ui = world.gameUI = (GameUI)b.Add(Builder.Node("GameUI", canvas.transform), typeof(GameUI));
+        ui.fadeImage = b.Make<Image>("Fade", ui.transform);
+        ui.fadeImage.gameObject.SetActive(false);
+
+        // The HUD.
+        ui.hud = Builder.Node("HUD", ui.transform);
+        ui.livesText = Text(ui.hud.transform, "Lives", "");
+        ui.lifeImages = Many<Image>(b, ui.hud.transform, "Life", world.maxLives);
+        ui.scoreText = Text(ui.hud.transform, "Score", "");
+        ui.moneyText = Text(ui.hud.transform, "Coins", "");
+        ui.modeText = Text(ui.hud.transform, "Mode", "");
+        ui.roundText = Text(ui.hud.transform, "Round", "");
+        ui.currentNutText = Text(ui.hud.transform, "Nut", "");
+        ui.nextNutText = Text(ui.hud.transform, "NextNut", "");
+        ui.soundButton = Button(b, ui.hud.transform, ui.ButtonSound);
+        ui.musicButton = Button(b, ui.hud.transform, ui.ButtonMusic);
+        ui.soundText = Text(ui.soundButton.transform, "Label", "");
+        ui.musicText = Text(ui.musicButton.transform, "Label", "");
+        ui.achievementTime = 3;
+        var card = Builder.Node("Achievement", ui.transform);
+        ui.achievementCard = new global::Card { gameObject = card, title = Text(card.transform, "Title", ""), description = Text(card.transform, "Description", ""), cover = b.Make<Image>("Image", card.transform) };
+
+        // The pause and game over screens.
+        ui.pauseUI = Builder.Node("Pause", ui.transform);
+        Text(ui.pauseUI.transform, "Title", "Paused");
+        ui.disconnectText = Text(ui.pauseUI.transform, "Disconnect", "");
+        ui.resumeButton = Button(b, ui.pauseUI.transform, ui.ButtonResume, "Resume");
+        ui.restartButton = Button(b, ui.pauseUI.transform, ui.ButtonRestart, "Restart");
+        ui.menuButton = Button(b, ui.pauseUI.transform, ui.ButtonMainMenu, "Main Menu");
+        ui.upgradesButton = Button(b, ui.pauseUI.transform, ui.ButtonUpgrades, "Upgrades");
+        ui.overUI = Builder.Node("GameOver", ui.transform);
+        Text(ui.overUI.transform, "Title", "Game Over");
+        ui.overScoreText = Text(ui.overUI.transform, "OverScore", "");
+        ui.overNutsText = Text(ui.overUI.transform, "OverNuts", "");
+        ui.overTimeText = Text(ui.overUI.transform, "OverTime", "");
+        ui.overRankText = Text(ui.overUI.transform, "OverRank", "");
+        ui.overRestartButton = Button(b, ui.overUI.transform, ui.ButtonRestart, "Restart");
+        ui.overMenuButton = Button(b, ui.overUI.transform, ui.ButtonMainMenu, "Main Menu");
+        ui.overScoreUI = Scores(b, ui.overUI.transform);
+
+        // Scavenger: the shop, the round over screen and the upgrades view.
+        var shop = ui.shop = b.Make<ShopUI>("Shop", ui.transform);
+        shop.cards = new CardUI[3];
+        shop.empties = Many<Image>(b, shop.transform, "Empty", 3);
+        for (int i = 0; i < shop.cards.Length; i++) {
+            var index = i;
+            shop.cards[i] = Card(b, shop.transform, "Card" + i);
+            Wire(shop.cards[i], () => shop.ButtonPurchase(index), null, "ButtonPurchase" + i);
+        }
+        shop.rerollButton = Button(b, shop.transform, shop.ButtonReroll);
+        shop.rerollText = Text(shop.rerollButton.transform, "Reroll", "");
+        Button(b, shop.transform, shop.ButtonClose, "Close");
+        var roundOver = ui.roundOver = b.Make<RoundOverUI>("RoundOver", ui.transform);
+        roundOver.animateRows = Many<RectTransform>(b, roundOver.transform, "Row", 3);
+        roundOver.animateValues = new RectTransform[0];
+        ui.continueButton = Button(b, roundOver.transform, ui.ButtonContinue, "Continue");
+        var upgrade = ui.upgrade = b.Make<UpgradeUI>("Upgrades", ui.transform);
+        upgrade.cards = new[] { Card(b, upgrade.transform, "Card0"), Card(b, upgrade.transform, "Card1"), Card(b, upgrade.transform, "Card2") };
+        upgrade.navigation = new[] { Button(b, upgrade.transform, upgrade.PageLeft, "<"), Button(b, upgrade.transform, upgrade.PageRight, ">") };
+        upgrade.categoryIcons = Many<Image>(b, upgrade.transform, "Category", (int)UpgradeCategory.Count);
+        upgrade.categoryCounts = Many<TextMeshProUGUI>(b, upgrade.transform, "Count", (int)UpgradeCategory.Count);
+        ui.upgradesBackButton = Button(b, upgrade.transform, ui.ButtonUpgradesBack, "Back");
+
+        if (type == WorldType.Tutorial) {
+            var tutorial = world.tutorial = b.Make<Tutorial>("Tutorial", ui.transform);
+            tutorial.hintText = Text(tutorial.transform, "Hint", "");
+            tutorial.fadeImage = ui.fadeImage;
+            tutorial.livesUI = ui.livesText.gameObject;
+            tutorial.scoreboardUI = ui.scoreText.gameObject;
+            tutorial.nutsUI = ui.currentNutText.gameObject;
+            tutorial.skipModal = Builder.Node("SkipModal", tutorial.transform);
+            Text(tutorial.skipModal.transform, "Title", "Skip the tutorial?");
+            Button(b, tutorial.skipModal.transform, tutorial.ButtonAccept, "Skip");
+            Button(b, tutorial.skipModal.transform, tutorial.ButtonDecline, "Keep playing");
+            tutorial.hints = Data.hints;
+            tutorial.arrows = new ArrowState[(int)TutorialState.Done + 1];
+            tutorial.hintTime = 4;
+            tutorial.critterType = CritterType.Squirrel;
+            tutorial.standingX = 0;
+            tutorial.walkingSpeed = 1;
+            tutorial.runningSpeed = 2;
+            tutorial.powerupPosition = new Vector3(0, 6, 0);
+        }
+        b.Leave(world, "mainMenuUI", "tutorial");
+        b.Finish();
+    }
 
     static ProgressUI Progress(Builder b, Transform parent, World world)
     {

@@ -93,8 +93,9 @@ public sealed class ScoreboardServer : IDisposable
             try {
                 context = await listener.GetContextAsync();
             }
-            catch (Exception) when (!listener.IsListening) {
-                return;
+            catch (Exception) {
+                if (!listener.IsListening) return;
+                continue;
             }
             _ = Task.Run(() => Handle(context));
         }

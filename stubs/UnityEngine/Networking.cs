@@ -13,10 +13,7 @@ namespace UnityEngine.Networking
     }
 
     // Done once the request has finished, one way or another.
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class UnityWebRequest : IDisposable
     {
@@ -56,7 +53,7 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (_operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent.");
-            _operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            _operation = new UnityWebRequestAsyncOperation();
             if (timeout > 0) _cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
             Task.Run(Run);
             return _operation;
