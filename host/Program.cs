@@ -20,6 +20,11 @@ public static class Program
         for (int i = 0; i + 1 < args.Length; i++) {
             if (args[i] == "--data") data = args[i + 1];
         }
+        if (string.IsNullOrEmpty(Scoreboard.BaseUrl)) {
+            var server = new ScoreboardServer(Scoreboard.PageSize);
+            server.Start();
+            Scoreboard.BaseUrl = server.Url;
+        }
         Start(data);
         string line;
         while (!Application.QuitRequested && (line = Console.ReadLine()) != null) {
@@ -148,6 +153,9 @@ public static class Program
                 switch (component) {
                     case TextMeshProUGUI label when !string.IsNullOrEmpty(label.text):
                         text.AppendLine("text " + go.name + ": " + label.text.Replace("\n", " | "));
+                        break;
+                    case Image image when image.fillAmount < 1:
+                        text.AppendLine("fill " + go.name + ": " + Mathf.RoundToInt(image.fillAmount * 100) + "%");
                         break;
                     case Button button:
                         text.AppendLine("button " + go.name + (button.interactable ? "" : " (disabled)"));

@@ -225,7 +225,7 @@ public static class Scenes
         critters.fallPosition = new Vector2(-6, -2);
         critters.fallPositionGain = new Vector2(0.1f, 0.2f);
         critters.fallPositionMax = new Vector2(0, 4);
-        critters.spawnRateBase = new Vector2(3, 5);
+        critters.spawnRateBase = new Vector2(4, 6);
         critters.spawnRateGain = new Vector2(-0.05f, -0.05f);
         critters.spawnRateLimit = new Vector2(1, 2);
         critters.fallProbability = new Vector2(0.1f, 0.4f);
@@ -372,6 +372,8 @@ public static class Scenes
         ui.scoreText = Text(ui.hud.transform, "Score", "");
         ui.moneyText = Text(ui.hud.transform, "Coins", "");
         ui.modeText = Text(ui.hud.transform, "Mode", "");
+        ui.shopTimer = b.Make<Image>("RoundTimer", ui.hud.transform);
+        ui.clockImage = b.Make<Image>("Clock", ui.hud.transform);
         ui.roundText = Text(ui.hud.transform, "Round", "");
         ui.currentNutText = Text(ui.hud.transform, "Nut", "");
         ui.nextNutText = Text(ui.hud.transform, "NextNut", "");
@@ -410,9 +412,13 @@ public static class Scenes
             shop.cards[i] = Card(b, shop.transform, "Card" + i);
             Wire(shop.cards[i], () => shop.ButtonPurchase(index), null, "ButtonPurchase" + i);
         }
-        shop.rerollButton = Button(b, shop.transform, shop.ButtonReroll);
+        shop.windowAnimation = 0.05f;
+        shop.statsFrame = b.Make<RectTransform>("Stats", shop.transform);
+        shop.money = Text(shop.statsFrame, "ShopCoins", "");
+        shop.lives = Text(shop.statsFrame, "ShopLives", "");
+        shop.rerollButton = Button(b, shop.statsFrame, shop.ButtonReroll);
         shop.rerollText = Text(shop.rerollButton.transform, "Reroll", "");
-        Button(b, shop.transform, shop.ButtonClose, "Close");
+        Button(b, shop.statsFrame, shop.ButtonClose, "Close");
         var roundOver = ui.roundOver = b.Make<RoundOverUI>("RoundOver", ui.transform);
         roundOver.animateRows = Many<RectTransform>(b, roundOver.transform, "Row", 3);
         roundOver.animateValues = new RectTransform[0];

@@ -217,7 +217,12 @@ public class GameUI : MonoBehaviour, IAchievementHandler
     {
         overUI.SetActive(show);
         if (show) {
-            overScoreUI.FillScoresLocal(_world.CurrentMode.name, _ranking);
+            if (_settings.ShareScores && Platform.CurrentAccount().Authenticated) {
+                overScoreUI.FillScoresGlobal(_world.CurrentMode.name, GlobalScorePosition.Initial, 0);
+            }
+            else {
+                overScoreUI.FillScoresLocal(_world.CurrentMode.name, _ranking);
+            }
             Select(overRestartButton);
         }
     }

@@ -1,7 +1,7 @@
 public partial class ScoreUI
 {
-    // Initial shows the page the score post answered; Home with page 0 loads the page holding the
-    // player's best score, Home with another page (scrolling) and Explicit load that page.
+    // Initial shows the page the score post answered, Home the page holding the player's best score,
+    // Explicit the page given.
     public void FillScoresGlobal(string mode, GlobalScorePosition position, int page)
     {
         _globalMode = mode;
@@ -24,9 +24,6 @@ public partial class ScoreUI
             }
             // Nothing was posted: show the player's page
             position = GlobalScorePosition.Home;
-        }
-        else if (position == GlobalScorePosition.Home && page != 0) {
-            position = GlobalScorePosition.Explicit;
         }
 
         if (_coroutine != null) {

@@ -102,7 +102,7 @@ public partial class ScoreUI : MonoBehaviour, IScoreboardHandler
             scrollDown[i].SetDisabled(true);
         }
 
-        FillScoresGlobal(_globalMode, GlobalScorePosition.Home, --_globalPage);
+        FillScoresGlobal(_globalMode, GlobalScorePosition.Explicit, --_globalPage);
         return true;
     }
 
@@ -120,7 +120,7 @@ public partial class ScoreUI : MonoBehaviour, IScoreboardHandler
             scrollDown[i].SetDisabled(true);
         }
 
-        FillScoresGlobal(_globalMode, GlobalScorePosition.Home, ++_globalPage);
+        FillScoresGlobal(_globalMode, GlobalScorePosition.Explicit, ++_globalPage);
         return true;
     }
 
