@@ -19,6 +19,7 @@ public static class Program
         var data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Program");
         for (int i = 0; i + 1 < args.Length; i++) {
             if (args[i] == "--data") data = args[i + 1];
+            if (args[i] == "--seed") UnityEngine.Random.InitState(int.Parse(args[i + 1]));
         }
         if (string.IsNullOrEmpty(Scoreboard.BaseUrl)) {
             var server = new ScoreboardServer(Scoreboard.PageSize);
@@ -99,7 +100,6 @@ public static class Program
             case "wait":
                 Frames(Seconds(words));
                 return "";
-            case "dump": return DebugTree.Dump();
             case "show":
                 return Show();
             case "quit":
@@ -189,11 +189,4 @@ public static class Program
     }
 
     static string Position(Transform transform) => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.0}, {1:0.0})", transform.position.x, transform.position.y);
-}
-static class DebugTree {
-    public static string Dump() {
-        var sb = new System.Text.StringBuilder();
-        foreach (var go in Engine.SceneObjects()) if (go.name.Contains("Row") || go.name.Contains("row")) sb.AppendLine(go.name + " active=" + go.activeInHierarchy + " parent=" + (go.transform.parent == null ? "-" : go.transform.parent.gameObject.name) + " comps=" + string.Join(",", go.GetComponents<Component>().Select(c => c.GetType().Name)));
-        return sb.ToString();
-    }
 }

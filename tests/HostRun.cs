@@ -15,13 +15,17 @@ public static class HostRun
         return path;
     }
 
-    public static string Run(string data, params string[] commands)
+    public static string Run(string data, params string[] commands) => RunWith(data, null, commands);
+
+    // With a seed the game plays the same way every run; a scoreboard address replaces the host's own server.
+    public static string RunWith(string data, string scoreboard, params string[] commands)
     {
-        var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Program.dll") + "\" --data \"" + data + "\"") {
+        var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Program.dll") + "\" --seed 1 --data \"" + data + "\"") {
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
             UseShellExecute = false,
         };
+        if (scoreboard != null) start.Environment["SCOREBOARD_URL"] = scoreboard;
         using var process = Process.Start(start);
         var output = process.StandardOutput.ReadToEndAsync();
         foreach (var command in commands) {
