@@ -3,21 +3,16 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
-        public float length => 0f;
     }
 
     public class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
-        public bool loop { get; set; }
         public bool isPlaying { get; private set; }
 
         public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;
-        public void Pause() => isPlaying = false;
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
 
         void OnDisable() => isPlaying = false;

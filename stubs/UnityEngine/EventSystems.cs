@@ -11,10 +11,10 @@ namespace UnityEngine.EventSystems
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
     public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
     public interface IMoveHandler : IEventSystemHandler { void OnMove(AxisEventData eventData); }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IPointerEnterHandler : IEventSystemHandler { }
+    public interface IPointerExitHandler : IEventSystemHandler { }
+    public interface IPointerDownHandler : IEventSystemHandler { }
+    public interface IPointerUpHandler : IEventSystemHandler { }
 
     public class BaseEventData
     {
@@ -24,7 +24,6 @@ namespace UnityEngine.EventSystems
         public BaseEventData(EventSystem eventSystem) { _eventSystem = eventSystem; }
 
         public bool used { get; private set; }
-        public void Use() => used = true;
         public virtual void Reset() => used = false;
 
         // Like Unity, the selection lives in the event system; without one it is kept here.
@@ -44,12 +43,7 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public int pointerId { get; set; } = -1;
-        public Vector2 position { get; set; }
-        public InputButton button { get; set; }
     }
 
     public class EventSystem : MonoBehaviour
@@ -65,7 +59,6 @@ namespace UnityEngine.EventSystems
         public GameObject currentSelectedGameObject => _selected;
         public bool alreadySelecting => _selecting;
 
-        public bool IsPointerOverGameObject() => pointerOverGameObject;
         public bool IsPointerOverGameObject(int pointerId) => pointerOverGameObject;
 
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));

@@ -4,29 +4,22 @@ using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem
 {
-    public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
+    public enum InputActionPhase { Disabled, Waiting, Started, Performed }
 
-    public enum InputDeviceChange { Added, Removed, Disconnected, Reconnected, Enabled, Disabled }
+    public enum InputDeviceChange { Added, Disconnected }
 
     public class InputAction
     {
-        object _value;
-
         public InputAction() : this(null) { }
         public InputAction(string name) { this.name = name; }
 
         public string name { get; }
         public InputActionPhase phase { get; private set; } = InputActionPhase.Disabled;
-        public bool enabled => phase != InputActionPhase.Disabled;
 
         public void Enable() { if (phase == InputActionPhase.Disabled) phase = InputActionPhase.Waiting; }
-        public void Disable() { phase = InputActionPhase.Disabled; }
 
         // Driven by a host.
         public void SetPhase(InputActionPhase phase) { this.phase = phase; }
-        public void SetValue(object value) { _value = value; }
-
-        public TValue ReadValue<TValue>() where TValue : struct => _value is TValue v ? v : default;
 
         public struct CallbackContext
         {
@@ -35,9 +28,7 @@ namespace UnityEngine.InputSystem
             public CallbackContext(InputActionPhase phase, object value) { this.phase = phase; _value = value; }
 
             public InputActionPhase phase { get; }
-            public bool started => phase == InputActionPhase.Started;
             public bool performed => phase == InputActionPhase.Performed;
-            public bool canceled => phase == InputActionPhase.Canceled;
 
             public TValue ReadValue<TValue>() where TValue : struct => _value is TValue v ? v : default;
         }
@@ -53,9 +44,6 @@ namespace UnityEngine.InputSystem
     public static class InputSystem
     {
         public static event Action<InputDevice, InputDeviceChange> onDeviceChange;
-
-        // Called by a host to report a device change.
-        public static void NotifyDeviceChange(InputDevice device, InputDeviceChange change) => onDeviceChange?.Invoke(device, change);
     }
 
     public class Keyboard : InputDevice
@@ -86,9 +74,7 @@ namespace UnityEngine.InputSystem.Controls
     // Set by a host each frame.
     public class ButtonControl
     {
-        public bool isPressed { get; set; }
         public bool wasPressedThisFrame { get; set; }
-        public bool wasReleasedThisFrame { get; set; }
     }
 
     public class KeyControl : ButtonControl { }

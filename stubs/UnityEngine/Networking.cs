@@ -55,7 +55,8 @@ namespace UnityEngine.Networking
             if (_operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent.");
             _operation = new UnityWebRequestAsyncOperation();
             if (timeout > 0) _cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
-            Task.Run(Run);
+            // The answer is in before the next frame, so that a run plays the same way every time.
+            Task.Run(Run).Wait();
             return _operation;
         }
 

@@ -50,12 +50,5 @@ namespace UnityEngine.Pool
             if (_inactive.Count < _maxSize) _inactive.Push(item);
             else _destroy?.Invoke(item);
         }
-
-        public void Clear()
-        {
-            foreach (var item in _inactive) _destroy?.Invoke(item);
-            _inactive.Clear();
-            CountAll = 0;
-        }
     }
 }

@@ -56,8 +56,6 @@ namespace UnityEngine
             _triangles = triangles.ToArray();
         }
 
-        internal Mesh Duplicate() => new Mesh { name = name, _vertices = _vertices, _normals = _normals, _colors = _colors, _triangles = _triangles };
-
         static T[] Copy<T>(T[] array) => array == null ? new T[0] : (T[])array.Clone();
     }
 
@@ -98,9 +96,7 @@ namespace UnityEngine
         }
 
         public void SetColor(int nameID, Color value) => _colors[nameID] = value;
-        public Color GetColor(int nameID) => _colors.TryGetValue(nameID, out var value) ? value : default;
         public void SetFloat(int nameID, float value) => _floats[nameID] = value;
-        public float GetFloat(int nameID) => _floats.TryGetValue(nameID, out var value) ? value : 0f;
     }
 
     public class Sprite : Object { }
@@ -111,9 +107,7 @@ namespace UnityEngine
         readonly Dictionary<int, Vector4[]> _vectorArrays = new Dictionary<int, Vector4[]>();
 
         public void SetColor(int nameID, Color value) => _colors[nameID] = value;
-        public Color GetColor(int nameID) => _colors.TryGetValue(nameID, out var value) ? value : default;
         public void SetVectorArray(int nameID, Vector4[] values) => _vectorArrays[nameID] = (Vector4[])values.Clone();
-        public Vector4[] GetVectorArray(int nameID) => _vectorArrays.TryGetValue(nameID, out var values) ? (Vector4[])values.Clone() : null;
     }
 
     public struct RenderParams
@@ -143,28 +137,9 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material _sharedMaterial;
-        [NonSerialized] Material _instance;
 
         public bool enabled { get; set; } = true;
         public Material sharedMaterial { get => _sharedMaterial; set => _sharedMaterial = value; }
-
-        // Like Unity, reading material gives this renderer its own copy of the shared material.
-        public Material material
-        {
-            get
-            {
-                if (_sharedMaterial != null && !ReferenceEquals(_sharedMaterial, _instance)) {
-                    _instance = new Material(_sharedMaterial) { name = _sharedMaterial.name + " (Instance)" };
-                    _sharedMaterial = _instance;
-                }
-                return _sharedMaterial;
-            }
-            set
-            {
-                _sharedMaterial = value;
-                _instance = value;
-            }
-        }
     }
 
     public class MeshRenderer : Renderer { }
@@ -172,24 +147,8 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         Mesh _sharedMesh;
-        [NonSerialized] Mesh _instance;
 
         public Mesh sharedMesh { get => _sharedMesh; set => _sharedMesh = value; }
-
-        public Mesh mesh
-        {
-            get
-            {
-                if (_sharedMesh == null) _sharedMesh = _instance = new Mesh();
-                else if (!ReferenceEquals(_sharedMesh, _instance)) _sharedMesh = _instance = _sharedMesh.Duplicate();
-                return _sharedMesh;
-            }
-            set
-            {
-                _sharedMesh = value;
-                _instance = value;
-            }
-        }
     }
 
     public class LineRenderer : Renderer
@@ -201,9 +160,6 @@ namespace UnityEngine
             get => _positions.Length;
             set => Array.Resize(ref _positions, Math.Max(0, value));
         }
-
-        public void SetPosition(int index, Vector3 position) => _positions[index] = position;
-        public Vector3 GetPosition(int index) => _positions[index];
 
         public void SetPositions(Vector3[] positions)
         {
@@ -235,10 +191,7 @@ namespace UnityEngine
         }
 
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public float fieldOfView { get; set; } = 60f;
-        public float aspect => Screen.height > 0 ? (float)Screen.width / Screen.height : 1f;
 
         void OnEnable()
         {
@@ -299,8 +252,6 @@ namespace UnityEngine
             }
         }
 
-        public void Clear() { }
-
         ParticleSystem[] Systems(bool withChildren) =>
             withChildren && gameObject != null ? gameObject.GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
     }
@@ -312,8 +263,6 @@ namespace UnityEngine.Rendering
     {
         Off,
         On,
-        TwoSided,
-        ShadowsOnly
     }
 
     public class VolumeComponent : Object

@@ -17,7 +17,6 @@ namespace UnityEngine.SocialPlatforms
     {
         string id { get; set; }
         double percentCompleted { get; set; }
-        bool completed { get; }
         DateTime lastReportedDate { get; }
     }
 }

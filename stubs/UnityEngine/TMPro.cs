@@ -13,8 +13,8 @@ namespace TMPro
     [Flags]
     public enum FontStyles
     {
-        Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16,
-        SmallCaps = 32, Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512,
+        Normal = 0, Bold = 1,
+        SmallCaps = 32,
     }
 
     public class TMP_Text : MaskableGraphic
@@ -27,7 +27,6 @@ namespace TMPro
         public void SetText(string sourceText) => text = sourceText;
         public void SetText(string sourceText, float arg0) => text = Format(sourceText, arg0, 0f, 0f);
         public void SetText(string sourceText, float arg0, float arg1) => text = Format(sourceText, arg0, arg1, 0f);
-        public void SetText(string sourceText, float arg0, float arg1, float arg2) => text = Format(sourceText, arg0, arg1, arg2);
 
         // "{n}" writes argument n rounded to a whole number, "{n:d}" writes it with d decimals.
         static string Format(string format, float arg0, float arg1, float arg2)
@@ -95,8 +94,6 @@ namespace TMPro
 
         public int value { get => _value; set => SetValue(value, true); }
 
-        public void SetValueWithoutNotify(int input) => SetValue(input, false);
-
         // As in Unity: ignored while there are no options, otherwise clamped to them.
         void SetValue(int input, bool notify)
         {
@@ -113,7 +110,6 @@ namespace TMPro
         }
 
         public void Show() { if (isActiveAndEnabled && IsInteractable()) IsExpanded = true; }
-        public void Hide() { IsExpanded = false; }
 
         public virtual void OnSubmit(BaseEventData eventData) => Show();
 
@@ -129,7 +125,6 @@ namespace TMPro
         [NonSerialized] OnChangeEvent _onValueChanged = new OnChangeEvent();
         [NonSerialized] SubmitEvent _onEndEdit = new SubmitEvent();
 
-        public OnChangeEvent onValueChanged { get => _onValueChanged; set => _onValueChanged = value; }
         public SubmitEvent onEndEdit { get => _onEndEdit; set => _onEndEdit = value; }
 
         public string text

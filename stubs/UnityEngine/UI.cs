@@ -70,8 +70,6 @@ namespace UnityEngine.UI
 
         public bool isOn { get => _isOn; set => Set(value, true); }
 
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
-
         void Set(bool value, bool notify)
         {
             if (_isOn == value) return;

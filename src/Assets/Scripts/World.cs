@@ -443,7 +443,7 @@ public class World : MonoBehaviour {
         SteamManager.SetActionSet(ActionSetType.MainMenu);
       }
       LoadShopUpgrades(false);
-      gameUI.shop.ConfigureShop(_data.round, _data.shopType);
+      gameUI.shop.ConfigureShop(_data.round - 1, _data.shopType);
 
       if (_data.shopType == ShopType.Regular) {
         gameUI.shop.SetMoney(_data.money, false);
@@ -459,7 +459,7 @@ public class World : MonoBehaviour {
         SteamManager.SetActionSet(ActionSetType.MainMenu);
       }
       LoadShopUpgrades(false);
-      gameUI.shop.ConfigureShop(_data.round, _data.shopType);
+      gameUI.shop.ConfigureShop(_data.round - 1, _data.shopType);
 
       gameUI.shop.SetMoney(_data.money, false);
       gameUI.shop.SetLives(_data.lives, false);
