@@ -4,12 +4,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using Object = UnityEngine.Object;
-using UnityEngine.Events;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 public class Builder
 {
@@ -60,7 +58,7 @@ public class Builder
         }
     }
 
-    // Adds a component with its companions, and fills its reference fields.
+    // Adds a component with its companions.
     public Component Add(GameObject go, Type type)
     {
         if (_Companions.TryGetValue(type, out var companions) || _Companions.TryGetValue(type.BaseType, out companions)) {
@@ -137,21 +135,10 @@ public class Builder
     }
 
     // A blank placeholder for missing art: a sprite, mesh, material or sound with no content.
-    public static Object Asset(Type type, string name)
+    static Object Asset(Type type, string name)
     {
         var asset = (Object)Activator.CreateInstance(type);
         asset.name = name;
         return asset;
     }
-
-    // Wires a button's click, as a scene does.
-    public static Button Click(Component owner, string name, UnityAction action)
-    {
-        var button = Find<Button>(owner.transform, name);
-        button.onClick.AddListener(action);
-        return button;
-    }
-
-    public static T Find<T>(Transform root, string name) where T : Component =>
-        root.GetComponentsInChildren<T>(true).First(c => c.gameObject.name == name);
 }

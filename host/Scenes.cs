@@ -102,7 +102,6 @@ public static class Scenes
         world.themes = Data.themes;
         world.fadeTime = 0.5f;
         world.fadeAlpha = 1.0f;
-        world.lifeSounds = new AudioClip[] { new AudioClip(), new AudioClip() };
         b.Fill(Data);
         return world;
     }
@@ -507,9 +506,7 @@ public static class Scenes
         return page;
     }
 
-    static List<TMP_Dropdown.OptionData> Options(params string[] labels) => labels.ConvertAll(label => new TMP_Dropdown.OptionData(label));
-
-    static List<T> ConvertAll<T>(this string[] labels, Func<string, T> convert) => new List<string>(labels).ConvertAll(label => convert(label));
+    static List<TMP_Dropdown.OptionData> Options(params string[] labels) => labels.Select(label => new TMP_Dropdown.OptionData(label)).ToList();
 
     static NutopediaUI Nutopedia(Builder b, Transform parent, World world)
     {
