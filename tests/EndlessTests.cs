@@ -30,6 +30,11 @@ static class Park
         return (float.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture), float.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture));
     }
 
+    // Each critter on the screen: kind and state (e.g. "Goose Walking"), and where.
+    public static (string Name, float X, float Y)[] Critters(string show) =>
+        Regex.Matches(show, @"^critter (\w+ \w+) at \((-?[\d.]+), (-?[\d.]+)\)", RegexOptions.Multiline)
+            .Select(m => (m.Groups[1].Value, float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture), float.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture))).ToArray();
+
     // Where a fired nut of that kind is (not the one waiting in the slingshot at -8.5, 1.5).
     public static (float X, float Y) Fired(string show, string nut) => At(show.Replace("nut " + nut + " at (-8.5, 1.5)", ""), "nut " + nut);
 
@@ -41,6 +46,13 @@ static class Park
     }
 
     public static int Number(string show, string name) => int.Parse(Text(show, name));
+
+    public static int Fill(string show, string name)
+    {
+        var match = Regex.Match(show, "^fill " + name + @": (\d+)%$", RegexOptions.Multiline);
+        Assert.True(match.Success, $"No fill {name} in:\n{show}");
+        return int.Parse(match.Groups[1].Value);
+    }
 }
 
 public class EndlessTests
@@ -99,5 +111,147 @@ public class EndlessTests
         Assert.Equal(0.3f, pistachio.Y);
         Assert.InRange(chicken.X - pistachio.X, 1.5f, 2.5f);
         Assert.Equal(Park.Number(s[4], "Score") + 2, Park.Number(s[5], "Score"));
+    }
+
+    [Fact]
+    public void EscapesCostLivesParachutersLandAndBonusCrittersComeWithTheScore()
+    {
+        // 124 shots of 0.2 s keep the left of the park clear for 87 s; then the critters are left alone.
+        var s = Play(Park.Endless, Park.Repeat(124, "hold 0.2", "wait 0.4", "show"), Park.Repeat(12, "wait 1", "show"));
+        foreach (var bonus in new[] { "Grasshopper Jumping", "Hawk Flying", "Mangolin Rolling" }) {
+            var first = Array.FindIndex(s, show => show.Contains("critter " + bonus));
+            Assert.True(first >= 0, bonus + " never came");
+            Assert.True(Park.Number(s[first], "Score") >= 10, bonus + " came before the score reached 10");
+        }
+        Assert.InRange(Park.At(s.First(show => show.Contains("critter Hawk")), "critter Hawk").Y, 4, 6);
+
+        // The hawk flies off the right edge: a life less.
+        var last = Array.FindLastIndex(s, show => show.Contains("critter Hawk Flying"));
+        Assert.True(Park.At(s[last], "critter Hawk").X > 9);
+        Assert.DoesNotContain("critter Hawk", s[last + 1]);
+        Assert.Equal(Park.Number(s[last], "Lives") - 1, Park.Number(s[last + 1], "Lives"));
+
+        // A squirrel comes down by parachute, then walks on.
+        var fall = Array.FindIndex(s, 124, show => show.Contains("critter Squirrel Falling"));
+        Assert.True(fall > 0, "no squirrel came down");
+        var squirrel = s[fall..].SelectMany(show => Park.Critters(show).Where(c => c.Name.StartsWith("Squirrel ")).Take(1)).ToArray();
+        Assert.True(squirrel[0].Y > 5);
+        Assert.Equal(new[] { "Squirrel Falling", "Squirrel WalkingDitching", "Squirrel Walking" }, squirrel.Select(c => c.Name).Distinct().Take(3));
+        Assert.Equal(0.5f, squirrel.First(c => c.Name == "Squirrel Walking").Y);
+    }
+
+    [Fact]
+    public void HitPowerupsStopTimeKillEveryCritterAndGiveALife()
+    {
+        var s = Play(Park.Endless, new[] {
+            "wait 12", "show", "hold 0.7", "wait 1", "show", "wait 1", "show", "wait 5.5", "show",
+            "hold 0.7", "wait 1", "show", "wait 11", "show", "hold 0.7", "wait 1.2", "show" });
+        // The clock stops the critters for 5 s, its fill running down meanwhile.
+        Assert.Contains("powerup Clock", s[0]);
+        Assert.DoesNotContain("fill Clock", s[0]);
+        Assert.Equal(Park.At(s[1], "critter Squirrel"), Park.At(s[2], "critter Squirrel"));
+        Assert.True(Park.Fill(s[2], "Clock") < Park.Fill(s[1], "Clock"));
+        Assert.DoesNotContain("fill Clock", s[3]);
+        Assert.True(Park.At(s[3], "critter Squirrel").X > Park.At(s[2], "critter Squirrel").X);
+
+        // Death knocks out every critter.
+        Assert.Contains("powerup Death", s[3]);
+        Assert.Equal(3, Park.Critters(s[4]).Length);
+        Assert.All(Park.Critters(s[4]), critter => Assert.EndsWith(" Dying", critter.Name));
+
+        // Life gives one.
+        Assert.Contains("powerup Life", s[5]);
+        Assert.Equal(Park.Number(s[5], "Lives") + 1, Park.Number(s[6], "Lives"));
+    }
+
+    [Fact]
+    public void GameOverShowsTheGameAndKeepsItsStatsAndHighScore()
+    {
+        var data = HostRun.NewDataFolder();
+        var s = Park.Shows(data, Park.Endless.Concat(new[] { "wait 1", "hold 0.3", "wait 3", "hold 0.3", "wait 25", "show", "wait 5", "show" }).ToArray());
+        Assert.Equal((1, 2), (Park.Number(s[0], "Lives"), Park.Number(s[0], "Score")));
+        Assert.DoesNotContain("text Lives", s[1]);
+        Assert.Equal(("2", "2", "00:31", "1"), (Park.Text(s[1], "OverScore"), Park.Text(s[1], "OverNuts"), Park.Text(s[1], "OverTime"), Park.Text(s[1], "OverRank")));
+        Assert.Contains("button ButtonRestart", s[1]);
+        Assert.Contains("button ButtonMainMenu", s[1]);
+        const string Top = "text rank: 1\ntext heading: Anonymous · [0-9-]+\ntext score: 2\n";
+        Assert.Matches(Top, s[1]);
+
+        // At the next start, Progress lists the first game's achievement, then the stats and the score table.
+        var menu = Park.Shows(data, "click ButtonProgress", "show", "click ButtonStats", "show");
+        Assert.Matches("text title: That's Nuts\ntext description: .*\ntext progress: Completed\n", menu[0]);
+        Assert.Equal("1 | 00:31", Park.Text(menu[1], "Stats0"));   // games, longest
+        Assert.Equal("2 | 1 | 1", Park.Text(menu[1], "Stats1"));   // nuts, hits, most critters hit by one nut
+        Assert.Matches(Top, menu[1]);
+    }
+
+    [Fact]
+    public void BackPausesAndResumesRestartStartsOverAndTheMenuKeepsTheGame()
+    {
+        var s = Play(Park.Endless, new[] {
+            "wait 5", "hold 0.3", "wait 17", "show", "back", "show", "wait 1", "show", "back", "wait 0.5", "show",
+            "back", "show", "click ButtonMainMenu", "wait 1", "click ButtonPlay", "show", "click ButtonResume", "wait 0.5", "show",
+            "back", "click ButtonRestart", "show" });
+        Assert.Equal((2, 2), (Park.Number(s[0], "Lives"), Park.Number(s[0], "Score")));
+        foreach (var button in new[] { "ButtonResume", "ButtonRestart", "ButtonMainMenu" }) {
+            Assert.Contains("button " + button, s[1]);
+        }
+        Assert.DoesNotContain("button ButtonUpgrades", s[1]);
+        Assert.DoesNotContain("text Lives", s[1]);
+        Assert.Equal(Park.At(s[1], "critter Dog"), Park.At(s[2], "critter Dog"));
+
+        // Back again: playing on.
+        Assert.DoesNotContain("button ButtonResume", s[3]);
+        Assert.Equal(2, Park.Number(s[3], "Lives"));
+        Assert.True(Park.At(s[3], "critter Dog").X > Park.At(s[2], "critter Dog").X);
+
+        // Main Menu keeps the game: Play offers it back, and Resume brings back its score, lives and critters.
+        Assert.Contains("button ButtonResume", s[5]);
+        Assert.Contains("button ButtonNewGame", s[5]);
+        Assert.Equal(("Endless", 2, 2), (Park.Text(s[5], "Mode"), Park.Number(s[5], "Score"), Park.Number(s[5], "Lives")));
+        Assert.Equal((2, 2), (Park.Number(s[6], "Lives"), Park.Number(s[6], "Score")));
+        var (before, after) = (Park.Critters(s[4]), Park.Critters(s[6]));
+        Assert.NotEmpty(before);
+        Assert.Equal(before.Select(c => c.Name), after.Select(c => c.Name));
+        Assert.All(before.Zip(after), pair => Assert.InRange(pair.Second.X - pair.First.X, 0, 0.3f));
+
+        // Restart: a new game.
+        Assert.Equal((3, 0), (Park.Number(s[7], "Lives"), Park.Number(s[7], "Score")));
+        Assert.DoesNotContain("critter", s[7]);
+        Assert.DoesNotContain("button ButtonRestart", s[7]);
+    }
+
+    [Fact]
+    public void SoundAndMusicButtonsCycleAndAreKeptForTheNextStart()
+    {
+        var data = HostRun.NewDataFolder();
+        var first = Park.Shows(data, Park.Endless.Concat(new[] { "show", "click ButtonSound", "show", "click ButtonSound", "show" }).ToArray());
+        Assert.Equal(("Sound: Full", "Music: On"), Labels(first[0]));
+        Assert.Equal("Sound: None", Labels(first[1]).Sound);
+        Assert.Equal("Sound: Minimal", Labels(first[2]).Sound);
+
+        // Each start from here on is a new game from the Play page: each button's last change is kept.
+        string[] NextStart() => Park.Shows(data, "click ButtonPlay", "click ButtonEndless", "wait 1", "show", "click ButtonSound", "click ButtonMusic", "show");
+        var second = NextStart();
+        Assert.Equal(("Sound: Minimal", "Music: On"), Labels(second[0]));
+        Assert.Equal(("Sound: Full", "Music: Off"), Labels(second[1]));
+        Assert.Equal(("Sound: Full", "Music: Off"), Labels(NextStart()[0]));
+    }
+
+    static (string Sound, string Music) Labels(string show) =>
+        (Regex.Match(show, "Sound: \\w+").Value, Regex.Match(show, "Music: \\w+").Value);
+
+    [Fact]
+    public void AFinishedGameRestartsFreshAndIsNotKeptForTheMenu()
+    {
+        var s = Play(Park.Endless, new[] {
+            "wait 28", "show", "click ButtonRestart", "show", "wait 32", "show", "click ButtonMainMenu", "wait 1", "click ButtonPlay", "show" });
+        Assert.Contains("text OverScore", s[0]);
+        Assert.Equal((3, 0), (Park.Number(s[1], "Lives"), Park.Number(s[1], "Score")));
+        Assert.DoesNotContain("text OverScore", s[1]);
+        Assert.DoesNotContain("critter", s[1]);
+        Assert.Contains("text OverScore", s[2]);
+        Assert.Contains("button ButtonEndless", s[3]);
+        Assert.DoesNotContain("button ButtonResume", s[3]);
     }
 }
