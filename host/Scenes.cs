@@ -366,16 +366,20 @@ public static class Scenes
 
         // The HUD.
         ui.hud = Builder.Node("HUD", ui.transform);
-        ui.livesText = Text(ui.hud.transform, "Lives", "");
-        ui.lifeImages = Many<Image>(b, ui.hud.transform, "Life", world.maxLives);
+        var lives = Builder.Node("LivesUI", ui.hud.transform);
+        ui.livesText = Text(lives.transform, "Lives", "");
+        ui.lifeImages = Many<Image>(b, lives.transform, "Life", world.maxLives);
         ui.scoreText = Text(ui.hud.transform, "Score", "");
         ui.moneyText = Text(ui.hud.transform, "Coins", "");
         ui.modeText = Text(ui.hud.transform, "Mode", "");
         ui.shopTimer = b.Make<Image>("RoundTimer", ui.hud.transform);
         ui.clockImage = b.Make<Image>("Clock", ui.hud.transform);
         ui.roundText = Text(ui.hud.transform, "Round", "");
-        ui.currentNutText = Text(ui.hud.transform, "Nut", "");
-        ui.nextNutText = Text(ui.hud.transform, "NextNut", "");
+        var nuts = Builder.Node("NutsUI", ui.hud.transform);
+        ui.currentNutText = Text(nuts.transform, "Nut", "");
+        ui.nextNutText = Text(nuts.transform, "NextNut", "");
+        ui.currentNutImage = b.Make<Image>("NutImage", nuts.transform);
+        ui.nextNutImage = b.Make<Image>("NextNutImage", nuts.transform);
         ui.soundButton = Button(b, ui.hud.transform, ui.ButtonSound);
         ui.musicButton = Button(b, ui.hud.transform, ui.ButtonMusic);
         ui.soundText = Text(ui.soundButton.transform, "Label", "");
@@ -433,9 +437,7 @@ public static class Scenes
             var tutorial = world.tutorial = b.Make<Tutorial>("Tutorial", ui.transform);
             tutorial.hintText = Text(tutorial.transform, "Hint", "");
             tutorial.fadeImage = ui.fadeImage;
-            tutorial.livesUI = ui.livesText.gameObject;
-            tutorial.scoreboardUI = ui.scoreText.gameObject;
-            tutorial.nutsUI = ui.currentNutText.gameObject;
+            tutorial.components = new[] { lives, ui.scoreText.gameObject, nuts };
             tutorial.skipModal = Builder.Node("SkipModal", tutorial.transform);
             Text(tutorial.skipModal.transform, "Title", "Skip the tutorial?");
             Button(b, tutorial.skipModal.transform, tutorial.ButtonAccept, "Skip");

@@ -11,11 +11,9 @@ public class Tutorial : MonoBehaviour {
   public GameObject skipModal;
   public Image fadeImage;
 
-  // Game interface parts, shown as the steps reach them.
+  // Game interface parts, one per GameUIComponent before All, shown as the steps reach them.
   [Header("Interface")]
-  public GameObject livesUI;
-  public GameObject scoreboardUI;
-  public GameObject nutsUI;
+  public GameObject[] components;
 
   // Steps, one entry per TutorialState.
   [Header("Steps")]
@@ -151,9 +149,9 @@ public class Tutorial : MonoBehaviour {
     _auto = hints[(int)state].auto || state == TutorialState.Done;
     _remaining = hintTime;
 
-    livesUI.SetActive(state >= TutorialState.Critter);
-    scoreboardUI.SetActive(state >= TutorialState.Walking);
-    nutsUI.SetActive(state >= TutorialState.Acorn);
+    ShowComponent(GameUIComponent.Lives, state >= TutorialState.Critter);
+    ShowComponent(GameUIComponent.Scoreboard, state >= TutorialState.Walking);
+    ShowComponent(GameUIComponent.Nuts, state >= TutorialState.Acorn);
 
     _world.slingshot.SetEnabled(!_auto, false);
     _world.slingshot.SetNextNut(NutFor(state));
@@ -194,6 +192,10 @@ public class Tutorial : MonoBehaviour {
   private void SpawnCritter(float x, float speed) {
     var critter = _world.critters.SpawnCritter(critterType, new Vector3(x, 0.0f, 0.0f), speed, CritterState.Walking);
     _target = critter.transform;
+  }
+
+  private void ShowComponent(GameUIComponent component, bool show) {
+    components[(int)component].SetActive(show);
   }
 
   private void ShowHint() {
