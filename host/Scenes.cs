@@ -84,7 +84,7 @@ public static class Scenes
     {
         var eventSystem = Builder.Node("EventSystem").AddComponent<EventSystem>();
         var camera = b.Make<CameraScaler>("Main Camera");
-        camera.tag = "MainCamera";
+        camera.gameObject.tag = "MainCamera";
         var world = (World)b.Add(Builder.Node("World"), typeof(World));
         b.Share(world);
         world.type = type;

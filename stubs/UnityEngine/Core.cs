@@ -20,19 +20,8 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) => Engine.DestroyLater(obj);
         public static void Destroy(Object obj, float t) => Engine.DestroyLater(obj);
-        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 
-        public static T Instantiate<T>(T original) where T : Object => Engine.Clone(original, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Engine.Clone(original, parent);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            var clone = Engine.Clone(original, null);
-            var transform = clone is GameObject go ? go.transform : (clone as Component).transform;
-            transform.position = position;
-            transform.rotation = rotation;
-            return clone;
-        }
-
+        public static T Instantiate<T>(T original) where T : Object => Engine.Clone(original);
         public static T FindObjectOfType<T>() where T : Object => Engine.SceneObjects().SelectMany(g => g.GetComponents<Component>()).OfType<T>().FirstOrDefault();
 
         static bool IsNull(Object o) => o is null || o._destroyed;
@@ -55,16 +44,11 @@ namespace UnityEngine
         public GameObject gameObject => _gameObject;
         public Transform transform => _gameObject.transform;
         public override string name { get => _gameObject.name; set => _gameObject.name = value; }
-        public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
         public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
         public bool TryGetComponent<T>(out T component) => _gameObject.TryGetComponent(out component);
         public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
-        public bool CompareTag(string value) => _gameObject.CompareTag(value);
     }
 
     public class Behaviour : Component
@@ -87,7 +71,6 @@ namespace UnityEngine
     }
 
     public class YieldInstruction { }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
     public class WaitForSeconds : YieldInstruction
     {
         internal float _seconds;
@@ -246,17 +229,6 @@ namespace UnityEngine
             foreach (var child in go.transform._children) Collect(child.gameObject, list, includeInactive);
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (var t = _transform; t != null; t = t.parent) {
-                var c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
-        }
-
-        public bool CompareTag(string value) => tag == value;
-
         public void SetActive(bool value)
         {
             if (_activeSelf == value) return;
@@ -265,7 +237,7 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal readonly List<Transform> _children = new List<Transform>();
         Transform _parent;
@@ -279,9 +251,6 @@ namespace UnityEngine
             set => SetParent(value);
         }
         public Transform root => _parent == null ? this : _parent.root;
-        public int childCount => _children.Count;
-        public Transform GetChild(int index) => _children[index];
-        public IEnumerator GetEnumerator() => _children.ToList().GetEnumerator();
 
         public void SetParent(Transform parent) => SetParent(parent, true);
         public void SetParent(Transform parent, bool worldPositionStays)
@@ -304,7 +273,6 @@ namespace UnityEngine
         public Quaternion localRotation { get => _localRotation; set => _localRotation = value; }
         public Vector3 localScale { get => _localScale; set => _localScale = value; }
         public Vector3 localEulerAngles { get => _localRotation.eulerAngles; set => _localRotation = Quaternion.Euler(value); }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
 
         public Matrix4x4 localToWorldMatrix
         {
@@ -338,20 +306,9 @@ namespace UnityEngine
         }
 
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 point) => localToWorldMatrix.MultiplyPoint3x4(point);
-        public Vector3 InverseTransformPoint(Vector3 point) => worldToLocalMatrix.MultiplyPoint3x4(point);
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-        {
-            this.position = position;
-            this.rotation = rotation;
-        }
-        public void Translate(Vector3 translation) => position += translation;
-        public void Rotate(Vector3 eulers) => localRotation = localRotation * Quaternion.Euler(eulers);
 
-        public Transform Find(string name) => _children.FirstOrDefault(c => c.gameObject.name == name);
     }
 
     public sealed class RectTransform : Transform
@@ -363,33 +320,13 @@ namespace UnityEngine
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
         public Vector2 offsetMin;
         public Vector2 offsetMax;
-        public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            if (axis == Axis.Horizontal) sizeDelta.x = size;
-            else sizeDelta.y = size;
-        }
-        public enum Axis { Horizontal, Vertical }
-    }
-
-    [Serializable]
-    public struct Rect
-    {
-        public float x, y, width, height;
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-        public Vector2 size => new Vector2(width, height);
-        public Vector2 center => new Vector2(x + width / 2, y + height / 2);
     }
 
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime => deltaTime;
         public static float time { get; internal set; }
-        public static float unscaledTime => time;
         public static float realtimeSinceStartup { get; internal set; }
-        public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; internal set; }
     }
 
     // The engine's side: the objects of the running scene, the life cycle and the frame loop.
@@ -558,7 +495,7 @@ namespace UnityEngine
 
         // Instantiate: copies the object with its components, children and serialized field values;
         // references into the original point to the copies.
-        internal static T Clone<T>(T original, Transform parent) where T : Object
+        internal static T Clone<T>(T original) where T : Object
         {
             var source = original is GameObject g ? g : (original as Component).gameObject;
             var map = new Dictionary<object, object>();
@@ -574,7 +511,6 @@ namespace UnityEngine
                 }
             }
             copy.name = source.name + "(Clone)";
-            if (parent != null) copy.transform.SetParent(parent, false);
             RefreshTree(copy);
             return (T)map[original];
         }
@@ -649,10 +585,9 @@ namespace UnityEngine
         // One frame: Start for new behaviours, Update, coroutines, LateUpdate, then destruction and scene changes.
         public static void Step(float delta)
         {
-            Time.deltaTime = delta * Time.timeScale;
+            Time.deltaTime = delta;
             Time.time += Time.deltaTime;
             Time.realtimeSinceStartup += delta;
-            Time.frameCount++;
 
             var behaviours = SceneObjects().SelectMany(go => go._components).OfType<MonoBehaviour>().ToList();
             foreach (var b in behaviours) {
@@ -685,35 +620,19 @@ namespace UnityEngine
         public static bool LoadNow(string scene)
         {
             foreach (var root in _Roots.ToArray()) DestroyNow(root);
-            SceneManagement.SceneManager._Active = scene;
             if (SceneLoader == null || !SceneLoader(scene)) {
                 Debug.LogError("Scene '" + scene + "' couldn't be loaded: it is missing.");
                 return false;
             }
             return true;
         }
-
-        public static void Broadcast(string message, params object[] args)
-        {
-            foreach (var b in SceneObjects().SelectMany(go => go._components).OfType<MonoBehaviour>().ToList()) {
-                if (b.isActiveAndEnabled) Call(b, message, args);
-            }
-        }
     }
 }
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name;
-    }
-
     public static class SceneManager
     {
-        internal static string _Active = "";
-
         public static void LoadScene(string name) => Engine.RequestScene(name);
-        public static Scene GetActiveScene() => new Scene { name = _Active };
     }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
 
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
@@ -84,23 +83,13 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        public Vector3 velocity;
-        public bool isKinematic;
-        public bool useGravity = true;
-
         public Vector3 position
         {
             get => transform.position;
             set => transform.position = value;
         }
 
-        public Quaternion rotation
-        {
-            get => transform.rotation;
-            set => transform.rotation = value;
-        }
 
-        public void MovePosition(Vector3 value) => position = value;
     }
 
     public struct RaycastHit

@@ -184,7 +184,7 @@ namespace UnityEngine
             get
             {
                 foreach (var camera in _Enabled) {
-                    if (camera.gameObject.CompareTag("MainCamera")) return camera;
+                    if (camera.gameObject.tag == "MainCamera") return camera;
                 }
                 return _Enabled.Count > 0 ? _Enabled[0] : null;
             }
