@@ -102,6 +102,10 @@ public static class Program
                 return "";
             case "show":
                 return Show();
+            case "focus":
+                if (!bool.TryParse(Arg(words, 1), out var focus)) return "focus takes true or false\n";
+                Engine.Focus(focus);
+                break;
             case "quit":
                 Application.Quit();
                 return "";

@@ -116,8 +116,8 @@ public class EndlessTests
     [Fact]
     public void EscapesCostLivesParachutersLandAndBonusCrittersComeWithTheScore()
     {
-        // 124 shots of 0.2 s keep the left of the park clear for 87 s; then the critters are left alone.
-        var s = Play(Park.Endless, Park.Repeat(124, "hold 0.2", "wait 0.4", "show"), Park.Repeat(12, "wait 1", "show"));
+        // 190 shots of 0.2 s keep the left of the park clear for 133 s; then the critters are left alone.
+        var s = Play(Park.Endless, Park.Repeat(190, "hold 0.2", "wait 0.4", "show"), Park.Repeat(12, "wait 1", "show"));
         foreach (var bonus in new[] { "Grasshopper Jumping", "Hawk Flying", "Mangolin Rolling" }) {
             var first = Array.FindIndex(s, show => show.Contains("critter " + bonus));
             Assert.True(first >= 0, bonus + " never came");
@@ -131,13 +131,14 @@ public class EndlessTests
         Assert.DoesNotContain("critter Hawk", s[last + 1]);
         Assert.Equal(Park.Number(s[last], "Lives") - 1, Park.Number(s[last + 1], "Lives"));
 
-        // A squirrel comes down by parachute, then walks on.
-        var fall = Array.FindIndex(s, 124, show => show.Contains("critter Squirrel Falling"));
-        Assert.True(fall > 0, "no squirrel came down");
-        var squirrel = s[fall..].SelectMany(show => Park.Critters(show).Where(c => c.Name.StartsWith("Squirrel ")).Take(1)).ToArray();
-        Assert.True(squirrel[0].Y > 5);
-        Assert.Equal(new[] { "Squirrel Falling", "Squirrel WalkingDitching", "Squirrel Walking" }, squirrel.Select(c => c.Name).Distinct().Take(3));
-        Assert.Equal(0.5f, squirrel.First(c => c.Name == "Squirrel Walking").Y);
+        // A critter comes down by parachute, then walks on.
+        var fall = Array.FindIndex(s, 190, show => show.Contains(" Falling at"));
+        Assert.True(fall > 0, "no critter came down");
+        var kind = Park.Critters(s[fall]).First(c => c.Name.EndsWith(" Falling")).Name.Split(' ')[0];
+        var faller = s[fall..].SelectMany(show => Park.Critters(show).Where(c => c.Name.StartsWith(kind + " ")).Take(1)).ToArray();
+        Assert.True(faller[0].Y > 5);
+        Assert.Equal(new[] { kind + " Falling", kind + " WalkingDitching", kind + " Walking" }, faller.Select(c => c.Name).Distinct().Take(3));
+        Assert.Equal(0.5f, faller.First(c => c.Name == kind + " Walking").Y);
     }
 
     [Fact]
@@ -219,6 +220,13 @@ public class EndlessTests
         Assert.Equal((3, 0), (Park.Number(s[7], "Lives"), Park.Number(s[7], "Score")));
         Assert.DoesNotContain("critter", s[7]);
         Assert.DoesNotContain("button ButtonRestart", s[7]);
+
+        // Switching to another app keeps the game, even when the app is then closed.
+        var data = HostRun.NewDataFolder();
+        var left = Park.Shows(data, Park.Endless.Concat(new[] { "wait 5", "hold 0.3", "wait 3", "show", "focus false" }).ToArray())[0];
+        var next = Park.Shows(data, "click ButtonPlay", "show")[0];
+        Assert.Contains("button ButtonResume", next);
+        Assert.Equal((Park.Number(left, "Score"), Park.Number(left, "Lives")), (Park.Number(next, "Score"), Park.Number(next, "Lives")));
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -51,6 +52,28 @@ public class RuleTests
         File.WriteAllText(path, "{\"valid\":tru");
         Restart(folder);
         Assert.False(SaveData.Instance.valid);
+
+        // Where the decimal separator is a comma, numbers are still written and read with a dot.
+        var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        culture.NumberFormat.NumberDecimalSeparator = ",";
+        culture.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = culture;
+        try {
+            Restart(folder);
+            SaveData.Instance.valid = true;
+            SaveData.Instance.critters.instances[0].type = CritterType.Squirrel;
+            SaveData.Instance.critters.instances[0].data.position = new Vector3(1.5f, 0f, 0f);
+            SaveData.Instance.slingshot.instances[0].type = NutType.Acorn;
+            SaveData.Instance.slingshot.instances[0].data.angular[0] = 2.25f;
+            SaveData.Instance.Save();
+            Restart(folder);
+            Assert.True(SaveData.Instance.valid);
+            Assert.Equal(1.5f, SaveData.Instance.critters.instances[0].data.position.x);
+            Assert.Equal(2.25f, SaveData.Instance.slingshot.instances[0].data.angular[0]);
+        }
+        finally {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        }
 
         SaveData.Instance.valid = false;
         SaveData.Instance.world.score = 77;

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using UnityEngine;
 using Xunit;
 
 public class ScavengerTests
@@ -88,33 +90,33 @@ public class ScavengerTests
     [Fact]
     public void ShopSellsRefusesRerollsAndCloses()
     {
-        // With seed 1 the shop holds Exercise Ball $5, Bubble Tea $4, Bug Spray $4, and 8 coins.
+        // With seed 1 the shop holds Loose Change $5, Rosary $7, Ball Cap $8, and 7 coins.
         var s = Play(NewScavenger, new[] { "click ButtonPurchase0" }, CoinShot, ToShop, new[] {
-            "click ButtonPurchase1", "show",
             "click ButtonPurchase0", "show",
+            "click ButtonPurchase1", "show",
             "click ButtonReroll", "show",
             "click ButtonReroll", "show",
             "click ButtonClose", "show" });
-        Assert.Contains("text ShopCoins: 8", s[1]);
-        Assert.Contains("text title: Bubble Tea", s[1]);
+        Assert.Contains("text ShopCoins: 7", s[1]);
+        Assert.Contains("text title: Loose Change", s[1]);
 
-        Assert.DoesNotContain("button ButtonPurchase1", s[2]);
-        Assert.Contains("text ShopCoins: 4", s[2]);
+        Assert.DoesNotContain("button ButtonPurchase0", s[2]);
+        Assert.Contains("text ShopCoins: 2", s[2]);
 
-        Assert.Contains("button ButtonPurchase0", s[3]);
-        Assert.Contains("text title: Exercise Ball", s[3]);
-        Assert.Contains("text ShopCoins: 4", s[3]);
+        Assert.Contains("button ButtonPurchase1", s[3]);
+        Assert.Contains("text title: Rosary", s[3]);
+        Assert.Contains("text ShopCoins: 2", s[3]);
 
         Assert.Equal(3, Lines(s[4], "button ButtonPurchase").Length);
         Assert.NotEqual(Lines(s[1], "text title:"), Lines(s[4], "text title:"));
-        Assert.Contains("text ShopCoins: 2", s[4]);
+        Assert.Contains("text ShopCoins: 0", s[4]);
         Assert.Contains("text Reroll: Reroll | $<size=43>3</size>", s[4]);
 
-        // $3 is more than the 2 coins left: nothing changes.
+        // $3 is more than the coins left: nothing changes.
         Assert.Equal(Lines(s[4], "text "), Lines(s[5], "text "));
 
         Assert.Contains("text Round: Round 2", s[6]);
-        Assert.Contains("text Coins: $2", s[6]);
+        Assert.Contains("text Coins: $0", s[6]);
         Assert.DoesNotContain("ButtonPurchase", s[6]);
     }
 
@@ -124,7 +126,7 @@ public class ScavengerTests
         // With seed 1 the 19th restart's starter shop offers Credit Card as its second card.
         var restarts = Enumerable.Repeat(new[] { "back", "click ButtonRestart" }, 19).SelectMany(c => c).ToArray();
         var s = Play(NewScavenger, restarts, new[] { "show", "click ButtonPurchase1", "wait 15.5", "click ButtonContinue", "wait 0.2", "show",
-            "click ButtonPurchase0", "back", "click ButtonUpgrades", "show" });
+            "click ButtonPurchase1", "back", "click ButtonUpgrades", "show" });
         Assert.Equal("text title: Credit Card", Lines(s[0], "text title:")[1]);
 
         var upgrades = GameData.Load().upgrades;
@@ -136,13 +138,33 @@ public class ScavengerTests
         }
 
         Assert.Contains("text title: Credit Card", s[2]);
-        Assert.Contains("text title: " + titles[0], s[2]);
+        Assert.Contains("text title: " + titles[1], s[2]);
         Assert.Contains("text pageNumber: 2/2", s[2]);
         var counts = new int[9];
-        foreach (var name in new[] { "Credit Card", titles[0] }) {
+        foreach (var name in new[] { "Credit Card", titles[1] }) {
             foreach (var category in upgrades.Single(u => u.name == name).categories) counts[(int)category]++;
         }
         for (int i = 0; i < 9; i++) Assert.Contains($"text Count{i}: {counts[i]}", s[2]);
+    }
+
+    [Fact]
+    public void RegularShopWithNoUniqueUpgradesLeftComesUpEmpty()
+    {
+        // Every common unique upgrade owned: only the commons sold in the starter shop are left.
+        var world = new GameObject("World").AddComponent<World>();
+        world.type = WorldType.Tutorial;
+        world.upgrades = GameData.Load().upgrades;
+        world.slingshot = new GameObject("Slingshot").AddComponent<Slingshot>();
+        world.slingshot.upgrades = new SlingshotUpgrade[0];
+        var upgrades = new Upgrades();
+        upgrades.Configure(world);
+        upgrades.Reset();
+        foreach (var upgrade in world.upgrades.Where(u => u.unique && u.rarity == UpgradeRarity.Common)) {
+            upgrades.AddUpgrade(upgrade, -1);
+        }
+        var shop = Task.Run(() => upgrades.Generate(ShopType.Regular, new[] { 1f, 1f, 1f }));
+        Assert.True(shop.Wait(10000), "the shop was never made");
+        Assert.All(upgrades.ShopUpgrades, type => Assert.Equal(UpgradeType.Invalid, type));
     }
 
     [Fact]

@@ -55,14 +55,14 @@ public class GameStats {
 		string path = Stats.FormatFilePath(prefix, base_name);
 		if (File.Exists(path)) {
 			Debug.Log("Loading stats file <" + path + ">");
-			return LoadJSONFile(path);
+			return LoadJSONFile(path) ?? LoadPrefs(prefix, fallback);
 		} else {
 			Debug.Log("Missing stats file <" + path + ">");
 			if (fallback) {
 				string other_path = Stats.FormatFilePath(null, base_name);
 				if (File.Exists(other_path)) {
 					Debug.Log(" -- Falling back to file <" + other_path + ">");
-					GameStats file_stats = LoadJSONFile(other_path);
+					GameStats file_stats = LoadJSONFile(other_path) ?? LoadPrefs(prefix, fallback);
 					file_stats.SaveFile(prefix, base_name);
 					return file_stats;
 				}
@@ -74,12 +74,13 @@ public class GameStats {
 		}
 	}
 
+	// Null when the file can't be read or parsed: the callers fall back to the prefs.
 	private static GameStats LoadJSONFile(string file_path) {
 		try {
 			var json = File.ReadAllText(file_path);
 			return JsonUtility.FromJson<GameStats>(json);
 		} catch (Exception) {
-			return new GameStats();
+			return null;
 		}
 	}
 

@@ -55,14 +55,14 @@ public class HighScores {
 		string path = Stats.FormatFilePath(prefix, base_name);
 		if (File.Exists(path)) {
 			Debug.Log("Loading scores file <" + path + ">");
-			return LoadJSONFile(path);
+			return LoadJSONFile(path) ?? LoadPrefs(prefix, fallback);
 		} else {
 			Debug.Log("Missing scores file <" + path + ">");
 			if (fallback) {
 				string other_path = Stats.FormatFilePath(null, base_name);
 				if (File.Exists(other_path)) {
 					Debug.Log(" -- Falling back to file <" + other_path + ">");
-					HighScores file_scores = LoadJSONFile(other_path);
+					HighScores file_scores = LoadJSONFile(other_path) ?? LoadPrefs(prefix, fallback);
 					file_scores.SaveFile(prefix, base_name);
 					return file_scores;
 				}
@@ -74,6 +74,7 @@ public class HighScores {
 		}
 	}
 
+	// Null when the file can't be read or parsed: the callers fall back to the prefs.
 	private static HighScores LoadJSONFile(string file_path) {
 		HighScores data = new HighScores(Scoreboard.PageSize);
 		try {
@@ -86,7 +87,7 @@ public class HighScores {
 			}
 			return data;
 		} catch (Exception) {
-			return data;
+			return null;
 		}
 	}
 

@@ -313,7 +313,7 @@ public class Slingshot : MonoBehaviour
 
         _enabled = enabled;
 
-        if (_data.currentIndex >= 0 & enabled)
+        if (_data.currentIndex >= 0)
         {
             _activeNuts[_data.currentIndex].gameObject.SetActive(enabled);
         }

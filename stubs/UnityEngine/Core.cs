@@ -616,6 +616,14 @@ namespace UnityEngine
             }
         }
 
+        // The player's window gains or loses focus: OnApplicationFocus to every active behaviour.
+        public static void Focus(bool focus)
+        {
+            foreach (var b in SceneObjects().SelectMany(go => go._components).OfType<MonoBehaviour>().ToList()) {
+                if (b.isActiveAndEnabled && !b._destroyed) Call(b, "OnApplicationFocus", focus);
+            }
+        }
+
         // Replaces the scene's objects with those the registered loader builds.
         public static bool LoadNow(string scene)
         {

@@ -6,7 +6,7 @@ namespace UnityEngine.InputSystem
 {
     public enum InputActionPhase { Disabled, Waiting, Started, Performed }
 
-    public enum InputDeviceChange { Added, Disconnected }
+    public enum InputDeviceChange { Added, Disconnected, Reconnected }
 
     public class InputAction
     {

@@ -1236,7 +1236,7 @@ public class World : MonoBehaviour {
   }
 
   private void OnApplicationFocus(bool has_focus) {
-    if (type == WorldType.Regular && has_focus) {
+    if (type == WorldType.Regular && !has_focus) {
       SaveData.Instance.Save();
     }
   }

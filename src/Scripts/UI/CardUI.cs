@@ -156,6 +156,8 @@ public class CardUI : MonoBehaviour,
 	public void OnPointerExit(PointerEventData data)
 	{
 		if (_button == null || !_button.interactable) { return; }
+		// A card the event system has selected stays shown as selected
+		if (EventSystem.current.currentSelectedGameObject == gameObject) { return; }
 		SetSelected(false, false);
 	}
 
@@ -168,8 +170,11 @@ public class CardUI : MonoBehaviour,
 		}
 
 		var index = selected ? 1 : 0;
-		priceTag.sprite = priceTagSprites[index];
-		price.color = priceColors[index];
+		if (priceTag != null)
+		{
+			priceTag.sprite = priceTagSprites[index];
+			price.color = priceColors[index];
+		}
 		details.localScale = detailScales[index];
 
 		bool gamepad = selected && Platform.HasGamepadInput;
@@ -188,8 +193,11 @@ public class CardUI : MonoBehaviour,
 			{
 				StopCoroutine(_priceCoroutine);
 			}
-			_priceCoroutine = StartCoroutine(SelectionUtils.AnimateAngles(
-				_priceTransform, priceAnimationAngles, priceAnimationTime));
+			if (_priceTransform != null)
+			{
+				_priceCoroutine = StartCoroutine(SelectionUtils.AnimateAngles(
+					_priceTransform, priceAnimationAngles, priceAnimationTime));
+			}
 
 			if (_settings.Sound == SoundLevel.Full && _source != null)
 			{

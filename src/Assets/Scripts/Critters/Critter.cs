@@ -615,7 +615,7 @@ public class Critter : MonoBehaviour
 
         var distance = _data.position.x;
 
-        if (_data.bounceSpeed >= 0.0f)
+        if (_data.bounceSpeed > 0.0f)
         {
             distance -= _data.bounceSpeed * Time.deltaTime;
             _data.bounceSpeed -= _world.obstacles.knockbackDecay * Time.deltaTime;

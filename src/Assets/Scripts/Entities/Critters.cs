@@ -324,8 +324,8 @@ public class Critters : MonoBehaviour
             
             if (critter)
             {
-                killed++;
-                critter.Kill(Vector3.zero, bonus);
+                if (critter.Kill(Vector3.zero, bonus))
+                    killed++;
             }
             else if (powerup)
             {
@@ -400,9 +400,15 @@ public class Critters : MonoBehaviour
 
         var pool = new ObjectPool<Critter>(OnCreate, OnGet, OnRelease, OnDestroy, true, poolSize, 100);
 
+        // Filled through the pool, so that it counts them (CountActive)
+        var created = new Critter[poolSize];
         for (var i = 0; i < poolSize; i++)
         {
-            pool.Release(OnCreate());
+            created[i] = pool.Get();
+        }
+        foreach (var critter in created)
+        {
+            pool.Release(critter);
         }
         
         return pool;

@@ -209,7 +209,7 @@ public class Obstacles : MonoBehaviour
     bool right = false;
 
     for (int l = 1; l < sandwichWidth; ++l) {
-      if ((dex - l) > 0)
+      if ((dex - l) >= 0)
         left |= _sandwich[dex - l] > 0;
       if ((dex + l) < _countResolution)
         right |= _sandwich[dex + l] > 0;

@@ -85,7 +85,7 @@ public class Backdrop : MonoBehaviour
         _hillColors = new Color[vertexCount * 2 * theme.hillLayers];
         _hillIndices = new int[(vertexCount - 1) * 2 * 3 * theme.hillLayers];
         // ----------------------------------------
-        if (theme.treeCount.x > 0 && theme.treeCount.y > 0)
+        if (theme.treeCount.y > 0)
         {
             _treeLayers = new TreeLayer[theme.treeCount.y];
         }

@@ -197,7 +197,7 @@ public class Powerups : MonoBehaviour
         while (Random.value >= _mode.powerupGoldDistribution)
         {
             bonus += 1;
-            if (bonus > _mode.powerupGoldMaxBonus)
+            if (bonus >= _mode.powerupGoldMaxBonus)
             {
                 break;
             }
@@ -244,9 +244,15 @@ public class Powerups : MonoBehaviour
 
         var result = new ObjectPool<Powerup>(CreateNew, OnGet, OnRelease, OnDestroy, true, poolSize, 100);
         // ------------------------------------------------------------
+        // Filled through the pool, so that it counts them (CountActive)
+        Powerup[] created = new Powerup[poolSize];
         for (int i = 0; i < poolSize; ++i)
         {
-            result.Release(CreateNew());
+            created[i] = result.Get();
+        }
+        for (int i = 0; i < poolSize; ++i)
+        {
+            result.Release(created[i]);
         }
         return result;
     }

@@ -27,6 +27,7 @@ public class Clouds : MonoBehaviour
 
         if (_clouds == null || rebuild == false)
         {
+            OnDestroy(); // Releases the materials of the layers replaced here
             _clouds = new CloudLayer[_world.CurrentTheme.cloudCount];
 
             for (int i = 0; i < _clouds.Length; i++)

@@ -307,11 +307,15 @@ public class Upgrades
     {
         for (int i = 0; i < 3; i++)
         {
-            _generateUpgradeCounts[i] = _availableUpgradeCounts[i];
+            _generateUpgradeCounts[i] = 0;
 
-            for (int j = 0; j < _generateUpgradeCounts[i]; j++)
+            for (int j = 0; j < _availableUpgradeCounts[i]; j++)
             {
-                _generateUpgrades[i, j] = _availableUpgrades[i, j];
+                // The regular shop only offers unique upgrades
+                if (type != ShopType.Regular || _world.upgrades[_availableUpgrades[i, j]].unique)
+                {
+                    _generateUpgrades[i, _generateUpgradeCounts[i]++] = _availableUpgrades[i, j];
+                }
             }
         }
 

@@ -54,7 +54,7 @@ public class Jumper : Critter
 
           var x = _data.position.x;
 
-          if (_data.bounceSpeed >= 0f)
+          if (_data.bounceSpeed > 0f)
           {
                x -= _data.bounceSpeed * Time.deltaTime;
                _data.bounceSpeed -= _world.obstacles.knockbackDecay * Time.deltaTime;

@@ -35,6 +35,6 @@ public class Guide : MonoBehaviour
       _line = GetComponent<LineRenderer>();
       _line.positionCount = resolution;
       _positions = new Vector3[resolution];
-      _divisor = 1f / (gravity * resolution);
+      _divisor = 1f / (gravity * (resolution - 1));
    }
 }

@@ -129,7 +129,7 @@ public class JSONReader
         if(!ConsumeLiteral( false )) {
             return false;
         }
-        if(!float.TryParse( _builder.ToString(), out value )) {
+        if(!float.TryParse( _builder.ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value )) {
             _hasError = true;
             return false;
         }
@@ -1139,6 +1139,13 @@ public class JSONReader
             if(quoted) {
                 if(_data[_index] == _TokenQuote) {
                     _index++;
+                }
+                else if(_data[_index] == '\\' && _index + 1 < _data.Length) {
+                    // Escaped character, as JSONWriter writes them
+                    char escaped = _data[_index + 1];
+                    _builder.Append( escaped == 'n' ? '\n' : escaped == 'r' ? '\r' : escaped == 't' ? '\t' : escaped );
+                    _index += 2;
+                    continue;
                 }
                 else {
                     _builder.Append( _data[_index++] );

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.Security.Cryptography;
 using UnityEngine;
@@ -170,7 +171,7 @@ public class JSONWriter
         {
             _hash.Append(value);
         }
-        _builder.AppendFormat(_ValueStrFmt, value);
+        _builder.AppendFormat(_ValueStrFmt, Escape(value));
     }
 
     public void Value(string value, string default_value)
@@ -222,7 +223,7 @@ public class JSONWriter
         {
             _hash.Append(Convert.ToInt32(value));
         }
-        _builder.Append(value);
+        _builder.Append(value.ToString(CultureInfo.InvariantCulture));
     }
 
     public void Value(float value, float default_value)
@@ -399,11 +400,11 @@ public class JSONWriter
         if (_pretty)
         {
             _builder.Append(' ', _indent * _depth);
-            _builder.AppendFormat(_KeyStrValuePrettyFmt, key, value);
+            _builder.AppendFormat(_KeyStrValuePrettyFmt, key, Escape(value));
         }
         else
         {
-            _builder.AppendFormat(_KeyStrValueFmt, key, value);    
+            _builder.AppendFormat(_KeyStrValueFmt, key, Escape(value));    
         }
     }
 
@@ -429,11 +430,11 @@ public class JSONWriter
         if (_pretty)
         {
             _builder.Append(' ', _indent * _depth);
-            _builder.AppendFormat(_KeyValuePrettyFmt, key, value);
+            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValuePrettyFmt, key, value);
         }
         else
         {
-            _builder.AppendFormat(_KeyValueFmt, key, value);    
+            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValueFmt, key, value);    
         }
     }
     
@@ -726,6 +727,12 @@ public class JSONWriter
         }
         
         _first = false;
+    }
+
+    // Escapes the characters that would end or break a JSON string; JSONReader reads them back
+    private static string Escape(string value)
+    {
+        return value?.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t");
     }
 
     private static string _KeyObjectPrettyFmt = "\"{0}\": {{";

@@ -471,9 +471,10 @@ public class Platform
     
     private static void HandleDeviceChange(InputDevice device, InputDeviceChange change)
     {
-        if (change == InputDeviceChange.Added)
+        if (change == InputDeviceChange.Added || change == InputDeviceChange.Reconnected)
         {
             ConfigureGamepad();
+            HasGamepadDisconnected = false;
         }
         else if (change == InputDeviceChange.Disconnected)
         {
