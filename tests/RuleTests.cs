@@ -57,6 +57,7 @@ public class RuleTests
         var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
         culture.NumberFormat.NumberDecimalSeparator = ",";
         culture.NumberFormat.NumberGroupSeparator = ".";
+        var before = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = culture;
         try {
             Restart(folder);
@@ -72,7 +73,7 @@ public class RuleTests
             Assert.Equal(2.25f, SaveData.Instance.slingshot.instances[0].data.angular[0]);
         }
         finally {
-            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            CultureInfo.CurrentCulture = before;
         }
 
         SaveData.Instance.valid = false;
