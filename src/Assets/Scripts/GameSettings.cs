@@ -42,9 +42,9 @@ public struct GameSettings {
 	public static GameSettings LoadPrefs() {
 		GameSettings defaults = new GameSettings();
 		defaults.weather = PlayerPrefs.GetInt(_WeatherKey, 1) > 0;
-		defaults.theme = (ThemeType)PlayerPrefs.GetInt(_ThemeKey, 0);
+		defaults.theme = (ThemeType)PlayerPrefs.GetInt(_ThemeKey, (int)ThemeType.Park);
 		defaults.music = PlayerPrefs.GetInt(_SoundMusicKey, 1) > 0;
-		defaults.soundLevel = (SoundLevel)PlayerPrefs.GetInt(_SoundLevelKey, 2);
+		defaults.soundLevel = (SoundLevel)PlayerPrefs.GetInt(_SoundLevelKey, (int)SoundLevel.Full);
 		defaults.tutorial = PlayerPrefs.GetInt(_TutorialKey, 0) > 0;
 		defaults.share = PlayerPrefs.GetInt(_ShareScoresKey, 0) > 0;
 		defaults.shareConsent = PlayerPrefs.GetInt(_ShareScoresConsentKey, 0) > 0;

@@ -662,7 +662,7 @@ public class World : MonoBehaviour {
 
     if (change < 0 && _data.lives > 0 && !shop) {
       if (_upgrades.HasUpgrade(UpgradeType.Aspirin)) {
-        gameUI.PulseUpgrade(upgrades[1].effect);
+        gameUI.PulseUpgrade(upgrades[(int)UpgradeType.Aspirin].effect);
         KillAll(0.25f);
       }
       if (_upgrades.HasUpgrade(UpgradeType.PillBottle)) {
@@ -716,7 +716,7 @@ public class World : MonoBehaviour {
     if (_upgrades.HasUpgrade(UpgradeType.BallCap)) {
       powerups.ActivateAll();
     }
-    return critters.KillRandom(upgrades[11].effect, _upgrades.HasUpgrade(UpgradeType.Rosary) ? 2 : 0);
+    return critters.KillRandom(upgrades[(int)UpgradeType.Talisman].effect, _upgrades.HasUpgrade(UpgradeType.Rosary) ? 2 : 0);
   }
 
   public int KillAll(float volume) {
@@ -1227,7 +1227,7 @@ public class World : MonoBehaviour {
       data.valid = true;
     }
     else {
-      _mode = modes[0];
+      _mode = modes[(int)GameModeType.Endless];
       _data = new WorldData();
       _data.mode = GameModeType.Endless;
       Configure(false);

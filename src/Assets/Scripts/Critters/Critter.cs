@@ -640,7 +640,7 @@ public class Critter : MonoBehaviour
             {
                 if (_settings.Sound == SoundLevel.Full)
                 {
-                    var upgrade = _world.upgrades[18];
+                    var upgrade = _world.upgrades[(int)UpgradeType.ElectricFence];
 
                     if (upgrade.clip != null)
                     {
@@ -658,7 +658,7 @@ public class Critter : MonoBehaviour
                     _data.bounceSpeed = _world.obstacles.knockbackSpeed;
                     if (_settings.Sound == SoundLevel.Full)
                     {
-                        var upgrade = _world.upgrades[19];
+                        var upgrade = _world.upgrades[(int)UpgradeType.SillyPutty];
 
                         if (upgrade.clip != null)
                         {

@@ -78,13 +78,13 @@ public class Critters : MonoBehaviour
         }
         else
         {
-            _critterPools = new ObjectPool<Critter>[8];
+            _critterPools = new ObjectPool<Critter>[(int)CritterType.Count];
             for (var i = 0; i < critterPrefabs.Length; ++i)
             {
                 _critterPools[(int)critterPrefabs[i].type] =
                     CreatePool(critterPrefabs[i].gameObject);
             }
-            _bonusCritters = new Critter[8];
+            _bonusCritters = new Critter[(int)CritterType.Count];
             for (var i = 0; i < bonusPrefabs.Length; ++i)
             {
                 var instance = Instantiate(bonusPrefabs[i].gameObject);

@@ -83,7 +83,7 @@ public class Slingshot : MonoBehaviour
         }
 
         // Create the nut pools
-        _nutPools = new ObjectPool<Nut>[4];
+        _nutPools = new ObjectPool<Nut>[(int)NutType.Count];
         for (int i = 0; i < prefabs.Length; ++i)
         {
             _nutPools[(int)prefabs[i].type] = CreateNutPool(prefabs[i].gameObject);

@@ -35,7 +35,7 @@ public class Powerups : MonoBehaviour
             _data = new PowerupsData();
         }
         // ----------------------------------------
-        _pools = new ObjectPool<Powerup>[4];
+        _pools = new ObjectPool<Powerup>[(int)PowerupType.Count];
         for (int i = 0; i < prefabs.Length; i++)
         {
             _pools[(int)prefabs[i].type] = CreatePool(prefabs[i].gameObject);

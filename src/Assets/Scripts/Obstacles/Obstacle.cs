@@ -127,7 +127,7 @@ public class Obstacle : MonoBehaviour
           _exiting = true;
 
           if (explosionSize > 0f && _world.HasUpgrade(UpgradeType.Thorns)) {
-            if (_settings.Sound != 0)
+            if (_settings.Sound != SoundLevel.None)
               _source.PlayOneShot(explosionClip, 0.5f);
 
             var offset = _data.position;

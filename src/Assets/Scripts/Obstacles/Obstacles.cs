@@ -122,7 +122,7 @@ public class Obstacles : MonoBehaviour
   {
     _world = world;
     _countResolution = world.size * 4;
-    _counts = new int[2, _countResolution];
+    _counts = new int[(int)ObstacleType.Count, _countResolution];
     _sandwich = new int[_countResolution];
 
     if (_world.type == WorldType.Regular)
@@ -130,14 +130,14 @@ public class Obstacles : MonoBehaviour
     else if (_data == null)
       _data = new();
 
-    for (int i = 0; i < 2; ++i)
+    for (int i = 0; i < (int)ObstacleType.Count; ++i)
       for (int j = 0; j < _countResolution; ++j)
         _counts[i, j] = 0;
 
     for (int i = 0; i < _countResolution; ++i)
       _sandwich[i] = 0;
 
-    _pools = new ObjectPool<Obstacle>[2];
+    _pools = new ObjectPool<Obstacle>[(int)ObstacleType.Count];
     for (int i = 0; i < prefabs.Length; ++i)
       _pools[(int)prefabs[i].type] = CreatePool(prefabs[i].gameObject);
   }
@@ -150,7 +150,7 @@ public class Obstacles : MonoBehaviour
       else
         _data.instances[i].type = ObstacleType.Invalid;
 
-    for (int i = 0; i < 2; ++i)
+    for (int i = 0; i < (int)ObstacleType.Count; ++i)
       for (int j = 0; j < _countResolution; ++j)
         _counts[i, j] = 0;
 

@@ -123,7 +123,7 @@ public class Platform
     {
         if (_Achievements != null) return;
         
-        if (definitions.Length != 16)
+        if (definitions.Length != (int)AchievementType.Count)
         {
             Debug.LogWarning("Mismatch between achievement count and enum");
         }

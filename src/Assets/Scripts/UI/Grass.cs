@@ -157,7 +157,7 @@ public class Grass : MonoBehaviour
                 }
 
                 float r = clusterRadius * Mathf.Sqrt(Random.value);
-                float theta = Random.value * 3.1415927f * 2f;
+                float theta = Random.value * Mathf.PI * 2f;
 
                 Vector3 finalPosition = position;
                 finalPosition.x += r * Mathf.Cos(theta);

@@ -109,12 +109,12 @@ public class Upgrades
     /// </summary>
     public Upgrades()
     {
-        _upgrades = new Upgrade[40];        
-        _availableUpgrades = new int[3, 40];
-        _availableUpgradeCounts = new int[3];
-        _generateUpgrades = new int[3, 40];
-        _generateUpgradeCounts = new int[3];
-        _categories = new int[9];
+        _upgrades = new Upgrade[(int)UpgradeType.Count];        
+        _availableUpgrades = new int[(int)UpgradeRarity.Count, (int)UpgradeType.Count];
+        _availableUpgradeCounts = new int[(int)UpgradeRarity.Count];
+        _generateUpgrades = new int[(int)UpgradeRarity.Count, (int)UpgradeType.Count];
+        _generateUpgradeCounts = new int[(int)UpgradeRarity.Count];
+        _categories = new int[(int)UpgradeCategory.Count];
         _index = 0;
     }
 
@@ -141,12 +141,12 @@ public class Upgrades
     /// </summary>
     public void Reset()
     {
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < (int)UpgradeRarity.Count; i++)
         {
             _availableUpgradeCounts[i] = 0;
         }
         
-        for (int i = 0; i < 40; i++)
+        for (int i = 0; i < (int)UpgradeType.Count; i++)
         {
             _data.hasUpgrade[i] = 0;
             _data.upgrades[i] = UpgradeType.Invalid;
@@ -182,12 +182,12 @@ public class Upgrades
     /// </summary>
     public void Reload()
     {
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < (int)UpgradeRarity.Count; i++)
         {
             _availableUpgradeCounts[i] = 0;
         }
         
-        for (int i = 0; i < 40; i++)
+        for (int i = 0; i < (int)UpgradeType.Count; i++)
         {
             int index = (int)_world.upgrades[i].rarity;
             _availableUpgrades[index, _availableUpgradeCounts[index]] = i;
@@ -206,7 +206,7 @@ public class Upgrades
 
         _index = 0;
         
-        for (int i = 0; i < 40; i++)
+        for (int i = 0; i < (int)UpgradeType.Count; i++)
         {
             if (_data.upgrades[i] == UpgradeType.Invalid)
             {
@@ -305,7 +305,7 @@ public class Upgrades
     /// <param name="rarities">Rarities to use per upgrade</param>
     public void Generate(ShopType type, float[] rarities)
     {
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < (int)UpgradeRarity.Count; i++)
         {
             _generateUpgradeCounts[i] = 0;
 

@@ -12,8 +12,8 @@ public class UpgradesData : IJSONWriteable, IJSONReadable
     /// </summary>
     public UpgradesData()
     {
-        hasUpgrade = new int[40];
-        upgrades = new UpgradeType[40];
+        hasUpgrade = new int[(int)UpgradeType.Count];
+        upgrades = new UpgradeType[(int)UpgradeType.Count];
 
         for (int i = 0; i < upgrades.Length; i++)
         {
