@@ -234,7 +234,7 @@ public class NutopediaUI : PageUI {
 		if (entry.points > 0) {
 			float t = Mathf.Clamp(entry.points / 6.0f, 0.0f, 1.0f);
 			this.entryPoints.color = this.entryPointsColor.Evaluate(t);
-			this.entryPoints.SetText("+{0}", (float)entry.points);
+			this.entryPoints.SetText("+{0}", entry.points);
 		} else {
 			this.entryPoints.SetText("");
 		}
@@ -249,11 +249,11 @@ public class NutopediaUI : PageUI {
 		this.entryCard.SetCard(upgrade, this.world.CurrentTheme.Cover(), upgrade.price);
 
 		// Update page count.
-		this.entryPage.SetText("{0}/{1}", (float)(this._curSelection + 1), this.world.upgrades.Length);
+		this.entryPage.SetText("{0}/{1}", this._curSelection + 1, this.world.upgrades.Length);
 		if (upgrade.price.allowCoin) {
 			this.entryCost.gameObject.SetActive(true);
 			this.entryHeartFrame.gameObject.SetActive(false);
-			this.entryCost.SetText("${0}", (float)upgrade.price.coins);
+			this.entryCost.SetText("${0}", upgrade.price.coins);
 		} else {
 			this.entryCost.gameObject.SetActive(false);
 			this.entryHeartFrame.gameObject.SetActive(true);

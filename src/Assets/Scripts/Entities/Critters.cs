@@ -150,7 +150,7 @@ public class Critters : MonoBehaviour
         
         for (var i = 0; i < CrittersData.MaxCritters; ++i)
         {
-            if ((int)_data.instances[i].type < 0)
+            if (_data.instances[i].type < 0)
                 continue;
             var critter = _critterPools[(int)_data.instances[i].type].Get();
             critter.Reload(_data.instances[i].data, i);
@@ -158,7 +158,7 @@ public class Critters : MonoBehaviour
             _activeCount++;
         }
 
-        if ((int)_data.bonus.type >= 0)
+        if (_data.bonus.type >= 0)
         {
             _bonusCritters[(int)_data.bonus.type].gameObject.SetActive(true);
             _bonusCritters[(int)_data.bonus.type].Reload(_data.bonus.data,

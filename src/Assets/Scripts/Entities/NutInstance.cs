@@ -16,13 +16,13 @@ public class NutInstance : IJSONWriteable, IJSONReadable
 
     public void WriteJSON(JSONWriter writer)
     {
-        writer.KeyValue("data", (IJSONWriteable)data);
+        writer.KeyValue("data", data);
         writer.KeyValue("type", type, NutType.Invalid);
     }
 
     public bool ReadJSON(JSONReader reader)
     {
-        if (!reader.KeyValue("data", (IJSONReadable)data, false)) return false;
+        if (!reader.KeyValue("data", data, false)) return false;
         if (!reader.KeyValue("type", out type, NutType.Invalid, false)) return false;
         return true;
     }

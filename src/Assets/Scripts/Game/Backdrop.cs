@@ -313,8 +313,7 @@ public class Backdrop : MonoBehaviour
                         {
                             _treeFill[k + j] = true;
                         }
-                        int m = Random.Range(0, theme.treeMeshes.Length);
-                        _treeLayers[tree].mesh = theme.treeMeshes[m];
+                        _treeLayers[tree].mesh = theme.treeMeshes[Random.Range(0, theme.treeMeshes.Length)];
                         _treeLayers[tree].color = theme.treeGradient.Evaluate(indexer);
                         _treeLayers[tree].scale = Random.Range(theme.treeScale.x, theme.treeScale.y);
                         _treeLayers[tree].scale += i * treeScaleLayer;

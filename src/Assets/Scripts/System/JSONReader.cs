@@ -115,7 +115,7 @@ public class JSONReader
             return false;
         }
         if(_shouldRecord) {
-            _hash.Append(Convert.ToInt32(value));
+            _hash.Append(value);
         }
         return true;
     }

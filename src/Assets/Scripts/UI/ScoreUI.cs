@@ -169,8 +169,7 @@ public partial class ScoreUI : MonoBehaviour, IScoreboardHandler
             scrollFrame[i].SetActive(false);
         }
 
-        var list = _stats.ScoresForMode(mode);
-        SetHighScores(list.scores, highlight, 0, true);
+        SetHighScores(_stats.ScoresForMode(mode).scores, highlight, 0, true);
     }
 
     void ClearScores()

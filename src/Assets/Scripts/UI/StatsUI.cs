@@ -21,7 +21,7 @@ public class StatsUI : MonoBehaviour
         GameStats stats = _stats.StatsForMode(mode);
         
         int minutes = (int)(stats.longest / 60.0);
-        int seconds = (int)(stats.longest - 60 * minutes);
+        int seconds = stats.longest - 60 * minutes;
         
         statsText[0].text = string.Format("{0}\n{1}", stats.games.ToString("N0"), string.Format("{0:D2}:{1:D2}", minutes, seconds));
         statsText[1].text = string.Format("{0}\n{1}\n{2}", stats.nuts.ToString("N0"), stats.hits.ToString("N0"), stats.bounces.ToString("N0"));

@@ -248,8 +248,7 @@ public class Upgrades
             _data.shopPrices[shop_index].allowLife = false;
         }
 
-        int type = (int)upgrade.type;
-        _data.hasUpgrade[type]++;
+        _data.hasUpgrade[(int)upgrade.type]++;
 
         if (upgrade.unique == false)
         {
@@ -334,11 +333,11 @@ public class Upgrades
 
             int rarityType = 0;
 
-            if (compare <= rarities[(int)rarityType])
+            if (compare <= rarities[rarityType])
             {
                 rarityType = 0;
             }
-            else if (compare <= rarities[(int)rarityType + 1])
+            else if (compare <= rarities[rarityType + 1])
             {
                 rarityType = 1;
             }
