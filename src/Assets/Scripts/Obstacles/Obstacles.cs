@@ -187,37 +187,37 @@ public class Obstacles : MonoBehaviour
         return true;
     }
 
-    int ind = (int)type;
-    int dex = (int)((x + _world.size) * 2f);
-    if (dex < 0 || dex >= _countResolution)
+    int type_index = (int)type;
+    int index = (int)((x + _world.size) * 2f);
+    if (index < 0 || index >= _countResolution)
       return false;
 
-    return _counts[ind, dex] > 0;
+    return _counts[type_index, index] > 0;
   }
 
   public bool CheckSandwich(float x)
   {
-    int dex = (int)((x + _world.size) * 2f);
-    if (dex < 0 || dex >= _countResolution)
+    int index = (int)((x + _world.size) * 2f);
+    if (index < 0 || index >= _countResolution)
       return false;
 
-    if (_sandwich[dex] > 1)
+    if (_sandwich[index] > 1)
       return true;
 
-    bool a = _sandwich[dex] > 0;
+    bool center = _sandwich[index] > 0;
     bool left = false;
     bool right = false;
 
     for (int l = 1; l < sandwichWidth; ++l) {
-      if ((dex - l) >= 0)
-        left |= _sandwich[dex - l] > 0;
-      if ((dex + l) < _countResolution)
-        right |= _sandwich[dex + l] > 0;
+      if ((index - l) >= 0)
+        left |= _sandwich[index - l] > 0;
+      if ((index + l) < _countResolution)
+        right |= _sandwich[index + l] > 0;
 
       if (left && right)
         return true;
 
-      if ((left || right) && a)
+      if ((left || right) && center)
         return true;
     }
 
@@ -226,14 +226,14 @@ public class Obstacles : MonoBehaviour
 
   public void SpawnObstacle(ObstacleType type, float x)
   {
-    int ind = -1;
+    int active_index = -1;
     for (int i = 0; i < _activeObstacles.Length; ++i)
       if (_activeObstacles[i] == null) {
-        ind = i;
+        active_index = i;
         break;
       }
 
-    if (ind < 0)
+    if (active_index < 0)
       return;
 
     var obstacle = _pools[(int)type].Get();
@@ -254,12 +254,12 @@ public class Obstacles : MonoBehaviour
         && type == ObstacleType.Wall)
       _sandwich[origin]++;
 
-    obstacle.Reset(_data.instances[ind].data, x, ind);
-    _activeObstacles[ind] = obstacle;
+    obstacle.Reset(_data.instances[active_index].data, x, active_index);
+    _activeObstacles[active_index] = obstacle;
 
-    _data.instances[ind].type = type;
-    _data.instances[ind].thickness = thickness;
-    _data.instances[ind].origin = origin;
+    _data.instances[active_index].type = type;
+    _data.instances[active_index].thickness = thickness;
+    _data.instances[active_index].origin = origin;
   }
 
   public void AddGlobalSlow(float time)
@@ -270,14 +270,14 @@ public class Obstacles : MonoBehaviour
   public void ReleaseObstacle(int active_index)
   {
     var obstacle = _activeObstacles[active_index];
-    int ind = (int)obstacle.type;
-    _pools[ind].Release(obstacle);
+    int type_index = (int)obstacle.type;
+    _pools[type_index].Release(obstacle);
 
     int origin = _data.instances[active_index].origin;
     for (int i = _data.instances[active_index].thickness.x; i <= _data.instances[active_index].thickness.y; ++i) {
       int index = origin + i;
       if (index >= 0 && index < _countResolution)
-        _counts[ind, index]--;
+        _counts[type_index, index]--;
     }
 
     if (origin >= 0 && origin < _countResolution
