@@ -40,15 +40,15 @@ public struct GameSettings {
 	}
 
 	public static GameSettings LoadPrefs() {
-		GameSettings defaults = new GameSettings();
-		defaults.weather = PlayerPrefs.GetInt(_WeatherKey, 1) > 0;
-		defaults.theme = (ThemeType)PlayerPrefs.GetInt(_ThemeKey, (int)ThemeType.Park);
-		defaults.music = PlayerPrefs.GetInt(_SoundMusicKey, 1) > 0;
-		defaults.soundLevel = (SoundLevel)PlayerPrefs.GetInt(_SoundLevelKey, (int)SoundLevel.Full);
-		defaults.tutorial = PlayerPrefs.GetInt(_TutorialKey, 0) > 0;
-		defaults.share = PlayerPrefs.GetInt(_ShareScoresKey, 0) > 0;
-		defaults.shareConsent = PlayerPrefs.GetInt(_ShareScoresConsentKey, 0) > 0;
-		return defaults;
+		GameSettings settings = new GameSettings();
+		settings.weather = PlayerPrefs.GetInt(_WeatherKey, 1) > 0;
+		settings.theme = (ThemeType)PlayerPrefs.GetInt(_ThemeKey, (int)ThemeType.Park);
+		settings.music = PlayerPrefs.GetInt(_SoundMusicKey, 1) > 0;
+		settings.soundLevel = (SoundLevel)PlayerPrefs.GetInt(_SoundLevelKey, (int)SoundLevel.Full);
+		settings.tutorial = PlayerPrefs.GetInt(_TutorialKey, 0) > 0;
+		settings.share = PlayerPrefs.GetInt(_ShareScoresKey, 0) > 0;
+		settings.shareConsent = PlayerPrefs.GetInt(_ShareScoresConsentKey, 0) > 0;
+		return settings;
 	}
 
 	public static GameSettings LoadFile(string file_name) {

@@ -213,8 +213,8 @@ public class MainMenuUI : MonoBehaviour, IMoveHandler, ISubmitHandler {
 		if (this._activeModal != MainMenuUIModal.None) {
 			this._eventSystem.SetSelectedGameObject(this.modalSelections[(int)this._activeModal]);
 		} else if (this._activePage != null) {
-			bool show = this._activePage.Navigate(event_data.moveVector);
-			if (!show && this._eventSystem.currentSelectedGameObject) {
+			bool handled = this._activePage.Navigate(event_data.moveVector);
+			if (!handled && this._eventSystem.currentSelectedGameObject) {
 				SelectionUtils.ShouldAnimate = false;
 				this._eventSystem.SetSelectedGameObject(this.pageEntries[this._activePageIndex].initialSelection);
 			}

@@ -583,14 +583,14 @@ public class Critter : MonoBehaviour
         if (_world.obstacles.CheckObstacle(ObstacleType.Puddle, _data.position.x))
         {
             var scale = _world.obstacles.puddleSlow * (1.0f - slowResistance);
-            var min = _world.obstacles.puddleMaxSpeed / (1.0f - slowResistance);
+            var max = _world.obstacles.puddleMaxSpeed / (1.0f - slowResistance);
 
             speed -= speed * scale;
             speed_scale -= speed_scale * scale;
 
-            if (speed > min)
+            if (speed > max)
             {
-                speed = min;
+                speed = max;
             }
 
             _data.slowedDuration += Time.deltaTime;
@@ -613,16 +613,16 @@ public class Critter : MonoBehaviour
             }
         }
 
-        var distance = _data.position.x;
+        var x = _data.position.x;
 
         if (_data.bounceSpeed > 0.0f)
         {
-            distance -= _data.bounceSpeed * Time.deltaTime;
+            x -= _data.bounceSpeed * Time.deltaTime;
             _data.bounceSpeed -= _world.obstacles.knockbackDecay * Time.deltaTime;
         }
         else
         {
-            distance += speed * Time.deltaTime;
+            x += speed * Time.deltaTime;
         }
 
         if (_checkSandwich)
@@ -634,7 +634,7 @@ public class Critter : MonoBehaviour
             }
         }
 
-        if (_world.obstacles.CheckObstacle(ObstacleType.Wall, distance))
+        if (_world.obstacles.CheckObstacle(ObstacleType.Wall, x))
         {
             if (_world.HasUpgrade(UpgradeType.ElectricFence))
             {
@@ -692,7 +692,7 @@ public class Critter : MonoBehaviour
             }
         }
 
-        _data.position.x = distance;
+        _data.position.x = x;
 
         if (_data.state == CritterState.Rolling)
         {

@@ -234,16 +234,16 @@ public class Backdrop : MonoBehaviour
         {
             if (_treeLayers[i].valid)
             {
-                Vector3[] v3 = _treeLayers[i].mesh.vertices;
-                Color[] c4 = _treeLayers[i].mesh.colors;
+                Vector3[] treeVertices = _treeLayers[i].mesh.vertices;
+                Color[] treeColors = _treeLayers[i].mesh.colors;
                 int[] tris = _treeLayers[i].mesh.triangles;
                 // ----------------------------------------
                 int offset = v;
-                for (int j = 0; j < v3.Length; ++j)
+                for (int j = 0; j < treeVertices.Length; ++j)
                 {
-                    vertices[v] = v3[j] * _treeLayers[i].scale + _treeLayers[i].position;
+                    vertices[v] = treeVertices[j] * _treeLayers[i].scale + _treeLayers[i].position;
                     normals[v] = Vector3.back;
-                    colors[v] = c4[j] * theme.treeBlend + _treeLayers[i].color;
+                    colors[v] = treeColors[j] * theme.treeBlend + _treeLayers[i].color;
                     colors[v].a = 1.0f;
                     v += 1;
                 }
@@ -284,7 +284,7 @@ public class Backdrop : MonoBehaviour
         int triangle = 0;
         int vertex = 0;
         int tree = 0;
-        float indexer = 0.0f;
+        float gradientTime = 0.0f;
         for (int i = 0; i < theme.hillLayers; ++i)
         {
             float amplitude = Random.Range(theme.hillA.x, theme.hillA.y);
@@ -292,8 +292,8 @@ public class Backdrop : MonoBehaviour
             float height = Random.Range(theme.hillC.x, theme.hillC.y) + (theme.hillScale * (i + 1));
             float offset = Random.Range(theme.hillD.x, theme.hillD.y);
             float hyper = Random.Range(theme.hillE.x, theme.hillE.y);
-            indexer = Random.Range(indexer + 0.25f, indexer + 0.50f);
-            Color hillColor = theme.hillGradient.Evaluate(indexer);
+            gradientTime = Random.Range(gradientTime + 0.25f, gradientTime + 0.50f);
+            Color hillColor = theme.hillGradient.Evaluate(gradientTime);
             // ----------------------------------------
             Vector3 location = Vector3.zero;
             location.z = depthScale * (i + 1);
@@ -314,7 +314,7 @@ public class Backdrop : MonoBehaviour
                             _treeFill[k + j] = true;
                         }
                         _treeLayers[tree].mesh = theme.treeMeshes[Random.Range(0, theme.treeMeshes.Length)];
-                        _treeLayers[tree].color = theme.treeGradient.Evaluate(indexer);
+                        _treeLayers[tree].color = theme.treeGradient.Evaluate(gradientTime);
                         _treeLayers[tree].scale = Random.Range(theme.treeScale.x, theme.treeScale.y);
                         _treeLayers[tree].scale += i * treeScaleLayer;
                         _treeLayers[tree].position.x = location.x;

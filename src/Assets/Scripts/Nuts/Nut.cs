@@ -192,14 +192,14 @@ public class Nut : MonoBehaviour
         _data.position[0].x += _data.velocity[0].x * dt;
         _data.position[0].y += _data.velocity[0].y * dt;
 
-        Vector3 velocity = _data.position[0] - transform.position;
-        float distance = velocity.magnitude;
+        Vector3 displacement = _data.position[0] - transform.position;
+        float distance = displacement.magnitude;
 
         bool down = _data.velocity[0].y < 0.0f;
         int hits = 0;
         if (distance > 0.0001f)
         {
-            hits = Physics.SphereCastNonAlloc(transform.position, nutRadius, velocity / distance, _hitResults, distance);
+            hits = Physics.SphereCastNonAlloc(transform.position, nutRadius, displacement / distance, _hitResults, distance);
         }
 
         if (hits > 0)

@@ -59,10 +59,10 @@ public class ButtonUI : MonoBehaviour,
 
 		if (showPrompt != ButtonUIPrompt.Never)
 		{
-			var obj = SteamManager.GetPrompt(Platform.ActiveControllerType, action, false);
-			if (obj != null)
+			var sprite = SteamManager.GetPrompt(Platform.ActiveControllerType, action, false);
+			if (sprite != null)
 			{
-				prompt.sprite = obj;
+				prompt.sprite = sprite;
 			}
 		}
 	}

@@ -53,10 +53,10 @@ public class CardUI : MonoBehaviour,
 	{
 		if (!Platform.HasGamepadInput) { return; }
 
-		var obj = SteamManager.GetPrompt(Platform.ActiveControllerType, action, false);
-		if (obj != null)
+		var sprite = SteamManager.GetPrompt(Platform.ActiveControllerType, action, false);
+		if (sprite != null)
 		{
-			prompt.sprite = obj;
+			prompt.sprite = sprite;
 		}
 	}
 

@@ -120,10 +120,10 @@ public class UpgradeUI : MonoBehaviour
             pageNumber.SetText("{0}/{1}", _numActive, _numActive);
         else
         {
-            int m = (_page + 1) * 3;
-            if (m > _numActive)
-                m = _numActive;
-            pageNumber.SetText("{0}/{1}", m, _numActive);
+            int last_shown = (_page + 1) * 3;
+            if (last_shown > _numActive)
+                last_shown = _numActive;
+            pageNumber.SetText("{0}/{1}", last_shown, _numActive);
         }
         
         for (int i = 0; i < 3; i++)

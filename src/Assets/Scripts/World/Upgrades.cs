@@ -96,12 +96,12 @@ public class Upgrades
     private int[,] _generateUpgrades; // Scratch memory for generation
     private int[] _generateUpgradeCounts; // Scratch memory for generation
     private int[] _categories;
-    private int _index;
+    private int _activeCount;
     
     public UpgradeType[] ShopUpgrades => _data.shopUpgrades;
     public UpgradePrice[] Prices => _data.shopPrices;
     public Upgrade[] Active => _upgrades;
-    public int NumActive => _index;
+    public int NumActive => _activeCount;
     public int[] Categories => _categories;
 
     /// <summary>
@@ -115,7 +115,7 @@ public class Upgrades
         _generateUpgrades = new int[(int)UpgradeRarity.Count, (int)UpgradeType.Count];
         _generateUpgradeCounts = new int[(int)UpgradeRarity.Count];
         _categories = new int[(int)UpgradeCategory.Count];
-        _index = 0;
+        _activeCount = 0;
     }
 
     /// <summary>
@@ -174,7 +174,7 @@ public class Upgrades
             _data.shopPrices[i].allowLife = false;
         }
 
-        _index = 0;
+        _activeCount = 0;
     }
 
     /// <summary>
@@ -204,7 +204,7 @@ public class Upgrades
             _upgrades[i] = null;
         }
 
-        _index = 0;
+        _activeCount = 0;
         
         for (int i = 0; i < (int)UpgradeType.Count; i++)
         {
@@ -214,7 +214,7 @@ public class Upgrades
             }
 
             _upgrades[i] = _world.upgrades[(int)_data.upgrades[i]];
-            _index++;
+            _activeCount++;
 
             UpdateAvailability(_upgrades[i]);
             ApplyUpgrade(_upgrades[i]);
@@ -255,9 +255,9 @@ public class Upgrades
             return false;
         }
 
-        _data.upgrades[_index] = upgrade.type;
-        _upgrades[_index] = upgrade;
-        _index++;
+        _data.upgrades[_activeCount] = upgrade.type;
+        _upgrades[_activeCount] = upgrade;
+        _activeCount++;
         
         UpdateAvailability(upgrade);
         ApplyUpgrade(upgrade);

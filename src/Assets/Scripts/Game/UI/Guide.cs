@@ -17,11 +17,11 @@ public class Guide : MonoBehaviour
    public void SetPositions(float x0, float y0, float vx0, float vy0)
    {
       var term = Mathf.Sqrt(vy0 * vy0 - 2f * gravity * (y0 - target));
-      var tmax = (-vy0 - term) * _divisor;
+      var timeStep = (-vy0 - term) * _divisor;
 
       for (var i = 0; i < resolution; ++i)
       {
-         var t = i * tmax;
+         var t = i * timeStep;
          _positions[i].x = x0 + vx0 * t;
          _positions[i].y = y0 + vy0 * t + 0.5f * gravity * t * t;
          _positions[i].z = depth;
